@@ -44,6 +44,8 @@ namespace Nordalix.TemplateManager.Addin {
                 ((Application)application).SplashMessage("TemplateManager.Addin");
 
                 LimeInterop.Initialize((Application)application);
+                // The options page is added when the host opens its configuration.
+                ((Application)application).BeforeConfigure += Application_BeforeConfigure;
                 LimeInterop.Logger.Log("TemplateManager Addin Initializing");
 
                 // Language.Initialize only takes effect on its first call, so the locale read here

@@ -43,9 +43,9 @@ namespace Nordalix.TemplateManager.Addin
 
         private void SetTexts()
         {
-            GroupTextLabel.Text = Addin.Language.Bundle.GetString("GroupSelector.BoxLabel");
-            _sFilterGroups = Addin.Language.Bundle.GetString("GroupSelector.FilterGroups");
-            PopupTitleBox.Text = Addin.Language.Bundle.GetString("GroupSelector.PopupTitle");
+            GroupTextLabel.Text = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("GroupSelector.BoxLabel");
+            _sFilterGroups = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("GroupSelector.FilterGroups");
+            PopupTitleBox.Text = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("GroupSelector.PopupTitle");
         }
 
         /// <summary>

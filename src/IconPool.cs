@@ -127,8 +127,9 @@ namespace Nordalix.TemplateManager.Addin
         internal void ChangeNameAndCategory(string sNewCategory)  // OperationsOnly Methods
         {
             _sName = sNewCategory;
-            // Every item, folders included, moves to the new category.
-            _mExplorerItems.ForEach(item => item._sCategory = sNewCategory);
+            // Every template moves to the new category; a folder item keeps its own path, now
+            // below the new category.
+            _mExplorerItems.ForEach(item => item._sCategory = item.IsFolder ? sNewCategory + "/" + item._sFileName : sNewCategory);
         }
 
         public ExplorerItem GetFolder(string sCategory)

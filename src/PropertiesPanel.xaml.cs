@@ -207,7 +207,7 @@ namespace Nordalix.TemplateManager.Addin
         private string getString(string subkey, params string[] values)
         {
             // Keys carry the class name as prefix, for example "PropertiesPanel.Type".
-            return Addin.Language.Bundle.GetString(this.GetType().Name + "." + subkey, values);
+            return Nordalix.TemplateManager.Addin.Language.Bundle.GetString(this.GetType().Name + "." + subkey, values);
         }
         #endregion
     }

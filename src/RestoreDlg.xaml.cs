@@ -1,5 +1,5 @@
 using Nordalix.Addin;
-using Nordalix.TemplateManager.Addin.Language;
+using static Nordalix.TemplateManager.Addin.Language;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,6 +28,8 @@ namespace Nordalix.TemplateManager.Addin
         {
             this.InitializeComponent();
             this.SetTexts();
+            // The recovery files are the list's items; IsEmpty reads their count.
+            this.ListBoxValues.ItemsSource = new FileInfoData();
         }
 
         #endregion

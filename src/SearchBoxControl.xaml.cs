@@ -5,7 +5,7 @@ using System.Windows.Media.Animation;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using Nordalix.TemplateManager.Addin.Language;
+using static Nordalix.TemplateManager.Addin.Language;
 
 namespace Nordalix.TemplateManager.Addin
 {

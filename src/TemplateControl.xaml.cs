@@ -237,6 +237,27 @@ namespace Nordalix.TemplateManager.Addin
 			// The pools are always rebuilt from scratch. Each pool is keyed by its category path,
 			// and the root of each tree is keyed by the top node name.
 			_lSearchPools = new List<IconPool>();
+
+			// Table folders show their table's icon. The icons are registered under the folders'
+			// paths before the folder items are made, because each item takes its icon from
+			// IconStore. A single document table is the document top node itself.
+			TemplateProperties.GetEmailTables().ForEach(table =>
+			{
+				IconStore.AddTableIcon(TemplateProperties.emailTopNodeName + "/" + table.Name, TemplateProperties.GetByteToImage(table, 24, 24), TemplateProperties.GetByteToImage(table, 64, 64));
+			});
+			if (TemplateProperties.HasMultipleDocTables)
+			{
+				TemplateProperties.GetDocTables().ForEach(table =>
+				{
+					IconStore.AddTableIcon(TemplateProperties.docTopNodeName + "/" + table.Name, TemplateProperties.GetByteToImage(table, 24, 24), TemplateProperties.GetByteToImage(table, 64, 64));
+				});
+			}
+			else if (TemplateProperties.GetDocTables().Count > 0)
+			{
+				Table docTable = TemplateProperties.GetDocTables()[0];
+				IconStore.AddTableIcon(TemplateProperties.docTopNodeName, TemplateProperties.GetByteToImage(docTable, 24, 24), TemplateProperties.GetByteToImage(docTable, 64, 64));
+			}
+
 			AddFolderToPool_recursive(TemplateProperties.docTopNodeName);
 			AddFolderToPool_recursive(TemplateProperties.emailTopNodeName);
 
@@ -315,7 +336,7 @@ namespace Nordalix.TemplateManager.Addin
 			}
 		}
 
-		private ExplorerItem _CreateExplorerItemFromWrapper(TemplateProperties.LDCAdminFileWrapper file)
+		internal static ExplorerItem _CreateExplorerItemFromWrapper(TemplateProperties.LDCAdminFileWrapper file)
 		{
 			return new ExplorerItem(
 				file.Name + "." + file.Extension,
@@ -647,7 +668,7 @@ namespace Nordalix.TemplateManager.Addin
 
 			// The separator reads hits over total, for example "3/12".
 			string text = sCountHits + "/" + sCountCapacity;
-			Separator s = iconView.AddSeparator(displayName, text, IconStore.GetSearchSmall());
+			FolderSeparator s = iconView.AddSeparator(displayName, text, IconStore.GetSearchSmall());
 
 			s.ToolTip = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("TemplateControl.SearchSeparatorTT", sCountHits, sCountCapacity, sCategory);
 		}
@@ -1145,7 +1166,7 @@ namespace Nordalix.TemplateManager.Addin
 		private void BeginDragIcon(ExplorerItem explorerItem)
 		{
 			string iconPic = explorerItem.IsFolder ? "DefaultFolder64.png" : explorerItem._sFileExtension + ".png";
-			var imgUri = new Uri("../../IconUtils/res/" + iconPic, UriKind.Relative);
+			var imgUri = new Uri(IconStore.IconPath + iconPic, UriKind.Relative);
 			visualFeedbackImage.Source = new BitmapImage(imgUri);
 
 			EnableVisualDragDropFeedback();
@@ -1210,13 +1231,13 @@ namespace Nordalix.TemplateManager.Addin
 				{
 					visualFeedBackErrorCircle.Visibility = System.Windows.Visibility.Collapsed;
 
-					var imgUri = new Uri("../../IconUtils/res/" + firstFileExt + ".png", UriKind.Relative);
+					var imgUri = new Uri(IconStore.IconPath + firstFileExt + ".png", UriKind.Relative);
 					visualFeedbackImage.Source = new BitmapImage(imgUri);
 				}
 				else
 				{
 					visualFeedBackErrorCircle.Visibility = System.Windows.Visibility.Visible;
-					var imgUri = new Uri("../../IconUtils/res/.png", UriKind.Relative);
+					var imgUri = new Uri(IconStore.IconPath + ".png", UriKind.Relative);
 					visualFeedbackImage.Source = new BitmapImage(imgUri);
 				}
 			}
@@ -1764,7 +1785,7 @@ namespace Nordalix.TemplateManager.Addin
 					sNewNameAndExtension = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("TemplateControl.NewFolder");
 				}
 			}
-			else if (!ti.IsFolder && TemplateProperties.GetFileNameFromFileNameAndExt(sNewNameAndExtension).Equals(string.Empty))
+			else if (!ti.IsFolder && TemplateProperties.GetFileNameFromFileNameAndExt(sNewNameAndExtension)["sFileName"].Equals(string.Empty))
 			{
 				sNewNameAndExtension = ti._sFileName + "." + ti._sFileExtension;
 			}

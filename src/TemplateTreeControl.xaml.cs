@@ -1,5 +1,5 @@
 using Nordalix.Database.Administration.Full;
-using Nordalix.TemplateManager.Addin.Language;
+using static Nordalix.TemplateManager.Addin.Language;
 using System;
 using System.Collections.Generic;
 using System.Linq;

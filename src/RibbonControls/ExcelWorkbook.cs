@@ -46,6 +46,24 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 		private CultureInfo _cultureInfo;
 		#endregion
 
+		#region Constructor
+
+		/// <summary>
+		/// Keeps the workbook and hooks its save and close events
+		/// </summary>
+		public ExcelWorkbook(object oDoc, object oCommandBars, string sPathToTemplateFile, ExplorerItem tIcon, OfficeApplication oParent)
+			: base(oCommandBars, sPathToTemplateFile, tIcon, oParent)
+		{
+			this.objDoc_Late = oDoc;
+			this._aDoc = oDoc as Workbook;
+			this._cultureInfo = new CultureInfo(1033);
+
+			this._aDoc.BeforeSave += this.aDoc_BeforeSave;
+			this._aDoc.BeforeClose += this.aDoc_BeforeClose;
+		}
+
+		#endregion
+
 		#region P / INvocable
 
 		/// <summary>

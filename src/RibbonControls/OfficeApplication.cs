@@ -6,11 +6,9 @@ using System.Text;
 using System.Threading;
 
 using System.Data;
-using Lime.Database.Module;
 using System.Windows.Forms;
 
 using Nordalix.Addin;
-using Nordalix.Addin.LimeInterop;
 using WORD = Microsoft.Office.Interop.Word;
 using POWERPOINT = Microsoft.Office.Interop.PowerPoint;
 using OFFICE = Microsoft.Office.Core;
@@ -390,7 +388,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         {
             listOfOfficeApplications = new List<OfficeApplication>();
 
-            _addinName = Nordalix.Addin.Language.Bundle.GetString("MainControl.AddinName");
+            _addinName = Language.Bundle.GetString("MainControl.AddinName");
             _logLocalizationText = _addinName + " - " + GetType().ToString();
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Reflection;
-using Lime.Database.Module;
+using Nordalix.Addin;
 
 namespace Nordalix.TemplateManager.Addin.RibbonControls
 {
@@ -54,7 +54,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             _sFileName = sFileName;
             officeApplication = oAppParent;
 
-            _addinName = Nordalix.Addin.Language.Bundle.GetString("MainControl.AddinName");
+            _addinName = Language.Bundle.GetString("MainControl.AddinName");
             _logLocalizationText = _addinName + " - " + GetType().ToString();
 
             LimeLog.AddDebugLog(_logLocalizationText, "Initiating.");

@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Lime.Database.Module;
 using System.Threading;
 using System.Windows.Forms;
 
 using Nordalix.Addin;
-using Nordalix.Addin.LimeInterop;
 
 using POWERPOINT = Microsoft.Office.Interop.PowerPoint;
 using WORD = Microsoft.Office.Interop.Word;
@@ -37,7 +35,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 
         public OfficeDocument(object oCommandBars, string sPathToTemplateFile, ExplorerItem tIcon, OfficeApplication oParent)
         {
-            _addinName = Nordalix.Addin.Language.Bundle.GetString("MainControl.AddinName");
+            _addinName = Language.Bundle.GetString("MainControl.AddinName");
             _logLocalizationText = _addinName + " - " + GetType().ToString();
 
             _sPathToTemplateFile = sPathToTemplateFile;

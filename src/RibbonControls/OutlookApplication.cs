@@ -2,11 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-using Lime.Database.Module;
 using System.Windows.Forms;
 
 using Nordalix.Addin;
-using Nordalix.Addin.LimeInterop;
 using WORD = Microsoft.Office.Interop.Word;
 using POWERPOINT = Microsoft.Office.Interop.PowerPoint;
 using OFFICE = Microsoft.Office.Core;

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Nordalix.Addin;
@@ -16,6 +17,48 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 		/// member names are resolved only at run time.
 		/// </summary>
 		private object outlookMailItem_Late;
+
+		/// <summary>
+		/// Outlook's ItemEvents_10 event interface and the dispatch ids of its Write and Close
+		/// events. The events are hooked by id because a mail item also has a Close method, which
+		/// name-based late binding (dynamic) would pick instead of the event.
+		/// </summary>
+		private static readonly Guid ItemEvents10Iid = new Guid("0006302B-0000-0000-C000-000000000046");
+		private const int WriteDispId = 0xF002;
+		private const int CloseDispId = 0xF004;
+
+		private delegate void ItemEventHandler(ref bool Cancel);
+
+		/// <summary>
+		/// The hooked handlers, kept so RemoveEvents unhooks the same delegates.
+		/// </summary>
+		private ItemEventHandler _writeHandler;
+		private ItemEventHandler _closeHandler;
+
+		/// <summary>
+		/// Keeps the mail item, hooks its Write and Close events and shows it.
+		/// </summary>
+		public OutlookMailItem(object mailItem, object commandBars, string path, ExplorerItem tIcon, OfficeApplication parent) : base(commandBars, path, tIcon, parent)
+		{
+			outlookMailItem_Late = mailItem;
+
+			_writeHandler = MailItem_Write;
+			_closeHandler = MailItem_OnClose;
+			ComEventsHelper.Combine(outlookMailItem_Late, ItemEvents10Iid, WriteDispId, _writeHandler);
+			ComEventsHelper.Combine(outlookMailItem_Late, ItemEvents10Iid, CloseDispId, _closeHandler);
+
+			Display(null);
+		}
+
+		/// <summary>
+		/// Unhooks the Write and Close events hooked by the constructor.
+		/// </summary>
+		public void RemoveEvents()
+		{
+			ComEventsHelper.Remove(outlookMailItem_Late, ItemEvents10Iid, WriteDispId, _writeHandler);
+			ComEventsHelper.Remove(outlookMailItem_Late, ItemEvents10Iid, CloseDispId, _closeHandler);
+		}
+
 		/// <summary>
 		/// Dispose object.
 		/// </summary>

@@ -31,6 +31,27 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         /// </summary>
         private int _watcherUsers;
 
+        /// <summary>
+        /// Starts (or attaches to the running) PowerPoint, hooks its save and close events and
+        /// prepares the watcher on the temporary folder, which stays idle until a save arms it.
+        /// </summary>
+        public PowerPointApplication(LDE.Database ldeDatabase)
+        {
+            RefDatabase = ldeDatabase;
+
+            // Created before the events are hooked, because the BeforeSave handler locks on it.
+            _watcher = new FileSystemWatcher(TemplateProperties.GetTempDirectoryPath());
+            _watcher.Changed += _OnPowerPointFileChanged;
+            _watcher.EnableRaisingEvents = false;
+
+            // Late binding by ProgID, as for Excel, so no fixed PowerPoint version is needed at build time.
+            Type oPowerPoint = Type.GetTypeFromProgID("PowerPoint.Application");
+            _application = Activator.CreateInstance(oPowerPoint) as Microsoft.Office.Interop.PowerPoint.Application;
+
+            _application.PresentationBeforeSave += _application_PresentationBeforeSave;
+            _application.PresentationClose += _application_PresentationClose;
+        }
+
         private void _application_PresentationClose(Presentation Pres)
         {
         }

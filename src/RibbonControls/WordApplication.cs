@@ -21,6 +21,28 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         private readonly object _missing;
 
         /// <summary>
+        /// Starts a new Word instance, shows it and hooks its save and close events.
+        /// </summary>
+        public WordApplication(LDE.Database ldeDatabase)
+        {
+            RefDatabase = ldeDatabase;
+            _missing = Missing.Value;
+            _logLocalizationText = Language.Bundle.GetString("MainControl.AddinName") + " - " + GetType().ToString();
+
+            // Late binding by ProgID, as for Excel, so no fixed Word version is needed at build time.
+            Type oWord = Type.GetTypeFromProgID("Word.Application");
+            _objAppLate = Activator.CreateInstance(oWord);
+            _application = _objAppLate as Microsoft.Office.Interop.Word.Application;
+
+            _objAppLate.GetType().InvokeMember_AuditLog("Visible", BindingFlags.SetProperty, null, _objAppLate, new object[] { true });
+
+            _application.DocumentBeforeSave += _application_DocumentBeforeSave;
+            _application.DocumentBeforeClose += _application_DocumentBeforeClose;
+
+            LimeLog.AddDebugLog(_logLocalizationText, "Started Word.");
+        }
+
+        /// <summary>
         /// Dispose object.
         /// </summary>
         public override void Dispose()
@@ -102,7 +124,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             // Word versions below 11 are refused for files whose content looks like docx.
             if (TemplateProperties.GetOfficeVersion("Word.Application") < 11 && isDocX(sPathToTemporaryFile))
             {
-                Oops.InfoBox("WordApplication.CannotOpenDOCX");
+                Oops.InfoBox(Language.Bundle.GetString("WordApplication.CannotOpenDOCX"));
                 return;
             }
 

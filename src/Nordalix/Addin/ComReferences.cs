@@ -1,6 +1,4 @@
 using System;
-using LDE = DatabaseManager2;
-using Lime = LimeApplication2;
 
 namespace Nordalix.Addin {
 	

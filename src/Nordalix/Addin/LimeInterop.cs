@@ -1,6 +1,4 @@
 using System;
-using LDE = DatabaseManager2;
-using Lime = LimeApplication2;
 
 namespace Nordalix.Addin {
     /// <summary>
@@ -198,9 +196,9 @@ namespace Nordalix.Addin {
             set {
 
                 if(value == MousePointerEnum.HourGlass) {
-                    m_pApplication.MousePointer = (short)LimeApplication2.MousePointerEnum.Hourglass;
+                    m_pApplication.MousePointer = (short)Lime.MousePointerEnum.Hourglass;
                 } else {
-                    m_pApplication.MousePointer = (short)LimeApplication2.MousePointerEnum.Default;
+                    m_pApplication.MousePointer = (short)Lime.MousePointerEnum.Default;
                 }
             }
         }
@@ -272,7 +270,7 @@ namespace Nordalix.Addin {
         public static void SetDefaultCursor() {
 
             if (m_pApplication != null) {
-                m_pApplication.MousePointer = (short)LimeApplication2.MousePointerEnum.Default;
+                m_pApplication.MousePointer = (short)Lime.MousePointerEnum.Default;
             }
         }
 
@@ -284,7 +282,7 @@ namespace Nordalix.Addin {
         public static void SetWaitCursor() {
 
             if (m_pApplication != null) {
-                m_pApplication.MousePointer = (short)LimeApplication2.MousePointerEnum.Hourglass;
+                m_pApplication.MousePointer = (short)Lime.MousePointerEnum.Hourglass;
             }
         }
 
@@ -324,5 +322,16 @@ namespace Nordalix.Addin {
             m_pSettings = null;
             m_pApplication = null;
         }
+    }
+}
+
+namespace Nordalix.Addin {
+
+    /// <summary>
+    /// The pointers LimeInterop.MousePointer sets, with the host's values.
+    /// </summary>
+    internal enum MousePointerEnum {
+        Default = Lime.MousePointerEnum.Default,
+        HourGlass = Lime.MousePointerEnum.Hourglass
     }
 }
