@@ -114,6 +114,8 @@ namespace Nordalix.TemplateManager.Addin {
                 // TemplateProperties is initialized before the control is built and before the
                 // closing handler can query it.
                 TemplateProperties.Initialize(LimeInterop.Application.Database);
+                // Templates an earlier session left in the temporary folder are offered first.
+                TemplateControl.ShowRecoveryDlg();
                 // Open the tear off form first because it takes a while to initalize the TemplateControl
                 var host = new ElementHost { Dock = DockStyle.Fill, Location = new System.Drawing.Point(0, 0), Name = "elementHost1", TabIndex = 0, Text = "elementHost1"};
                 mainControl = new TemplateControl();

@@ -50,6 +50,8 @@ namespace Nordalix.TemplateManager.Addin
                 _bIsInitialized = true;
                 // Runs before InitializeComponent, which constructs TemplateControl.
                 TemplateProperties.Initialize(_database);
+                // Templates an earlier session left in the temporary folder are offered first.
+                TemplateControl.ShowRecoveryDlg();
                 InitializeComponent();
             }
         }

@@ -241,22 +241,10 @@ namespace Nordalix.TemplateManager.Addin
 			// Table folders show their table's icon. The icons are registered under the folders'
 			// paths before the folder items are made, because each item takes its icon from
 			// IconStore. A single document table is the document top node itself.
-			TemplateProperties.GetEmailTables().ForEach(table =>
+			TemplateProperties.GetLDCAdminTables().ForEach(table =>
 			{
-				IconStore.AddTableIcon(TemplateProperties.emailTopNodeName + "/" + table.Name, TemplateProperties.GetByteToImage(table, 24, 24), TemplateProperties.GetByteToImage(table, 64, 64));
+				IconStore.AddTableIcon(TemplateProperties.GetTableFolder(table), TemplateProperties.GetByteToImage(table, 24, 24), TemplateProperties.GetByteToImage(table, 64, 64));
 			});
-			if (TemplateProperties.HasMultipleDocTables)
-			{
-				TemplateProperties.GetDocTables().ForEach(table =>
-				{
-					IconStore.AddTableIcon(TemplateProperties.docTopNodeName + "/" + table.Name, TemplateProperties.GetByteToImage(table, 24, 24), TemplateProperties.GetByteToImage(table, 64, 64));
-				});
-			}
-			else if (TemplateProperties.GetDocTables().Count > 0)
-			{
-				Table docTable = TemplateProperties.GetDocTables()[0];
-				IconStore.AddTableIcon(TemplateProperties.docTopNodeName, TemplateProperties.GetByteToImage(docTable, 24, 24), TemplateProperties.GetByteToImage(docTable, 64, 64));
-			}
 
 			AddFolderToPool_recursive(TemplateProperties.docTopNodeName);
 			AddFolderToPool_recursive(TemplateProperties.emailTopNodeName);

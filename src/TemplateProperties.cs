@@ -183,7 +183,10 @@ namespace Nordalix.TemplateManager.Addin
             return image;
         }
 
-        private static string GetTableFolder(Table table)
+        /// <summary>
+        /// The folder that stands for the table.
+        /// </summary>
+        internal static string GetTableFolder(Table table)
         {
             if (table.HoldsEmails)
             {
@@ -193,31 +196,22 @@ namespace Nordalix.TemplateManager.Addin
         }
 
         /// <summary>
-        /// Finds the table whose folder the category is or lies in, and the category's folder
-        /// within that table ("" for the table folder itself).
+        /// Finds the folder the category's templates are kept relative to: the table folder the
+        /// category is or lies in, else its root, where a template is made for no table. sFolder
+        /// is the category's path below that folder ("" for the folder itself).
         /// </summary>
         private static bool ResolveCategory(string sCategory, out Table table, out string sFolder)
         {
-            foreach (Table candidate in GetLDCAdminTables())
-            {
-                string tableFolder = GetTableFolder(candidate);
-                if (IgnoreCase.Equals(sCategory, tableFolder))
-                {
-                    table = candidate;
-                    sFolder = string.Empty;
-                    return true;
-                }
-                if (sCategory != null && sCategory.StartsWith(tableFolder + "/", StringComparison.OrdinalIgnoreCase))
-                {
-                    table = candidate;
-                    sFolder = sCategory.Substring(tableFolder.Length + 1);
-                    return true;
-                }
-            }
+            table = GetLDCAdminTables().FirstOrDefault(t => IsSameOrBelow(sCategory, GetTableFolder(t)));
+            string sBase = table != null ? GetTableFolder(table)
+                : new[] { docTopNodeName, emailTopNodeName }.FirstOrDefault(root => IsSameOrBelow(sCategory, root));
+            sFolder = sBase == null ? null : sCategory.Substring(Math.Min(sBase.Length + 1, sCategory.Length));
+            return sBase != null;
+        }
 
-            table = null;
-            sFolder = null;
-            return false;
+        private static bool IsSameOrBelow(string sCategory, string sFolder)
+        {
+            return IgnoreCase.Equals(sCategory, sFolder) || (sCategory != null && sCategory.StartsWith(sFolder + "/", StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -235,30 +229,25 @@ namespace Nordalix.TemplateManager.Addin
 
         public static List<string> GetDocCategories()
         {
-            return GetCategories(GetDocTables(), HasMultipleDocTables);
+            return GetCategories(docTopNodeName, HasMultipleDocTables ? GetDocTables() : new List<Table>());
         }
 
         public static List<string> GetEmailCategories()
         {
-            return GetCategories(GetEmailTables(), true);
+            return GetCategories(emailTopNodeName, GetEmailTables());
         }
 
         /// <summary>
-        /// Every folder path under the tables' root: the table folders when they show, and every
-        /// folder that holds a template, with the folders above it.
+        /// Every folder path under the root: the given table folders, and every folder that holds
+        /// a template, with the folders above it.
         /// </summary>
-        private static List<string> GetCategories(List<Table> tables, bool bTableFolders)
+        private static List<string> GetCategories(string sRoot, IEnumerable<Table> tableFolders)
         {
-            var categories = new List<string>();
-            if (bTableFolders)
-            {
-                categories.AddRange(tables.Select(GetTableFolder));
-            }
-
-            foreach (TemplateFile file in Admin.Files.AsEnumerable().Where(f => tables.Any(t => t.Name == f[AttrTable])))
+            var categories = tableFolders.Select(GetTableFolder).ToList();
+            foreach (TemplateFile file in Admin.Files)
             {
                 string sCategory = GetCategory(file);
-                while (sCategory.Contains('/') && !categories.Contains(sCategory, IgnoreCase))
+                while (GetTopNodeFromPath(sCategory) == sRoot && sCategory.Contains('/') && !categories.Contains(sCategory, IgnoreCase))
                 {
                     categories.Add(sCategory);
                     sCategory = GetParentCategory(sCategory);
@@ -270,11 +259,12 @@ namespace Nordalix.TemplateManager.Addin
         }
 
         /// <summary>
-        /// The folders right under the category.
+        /// The folders right under the category. An e-mail table's folder counts once it holds a
+        /// template: TemplateControl.ConstructIconPools adds the empty ones itself.
         /// </summary>
         public static List<LDCAdminFileWrapper> GetSubCategories(string sCategory)
         {
-            return GetDocCategories().Concat(GetEmailCategories())
+            return GetDocCategories().Concat(GetCategories(emailTopNodeName, new List<Table>()))
                 .Where(c => IgnoreCase.Equals(GetParentCategory(c), sCategory))
                 .Select(c => new LDCAdminFileWrapper { Name = GetNameFromCategory(c), Categorism = c, ID = -1 })
                 .ToList();
@@ -320,11 +310,17 @@ namespace Nordalix.TemplateManager.Addin
             return GetTopNodeFromPath(sCategory) == GetTopNodeFromPath(sOtherCategory);
         }
 
+        /// <summary>
+        /// The folder the template lies in: below its table's folder, or below the root its type
+        /// belongs to when it is made for no table.
+        /// </summary>
         private static string GetCategory(TemplateFile file)
         {
-            Table table = GetLDCAdminTables().First(t => t.Name == file[AttrTable]);
+            Table table = GetLDCAdminTables().FirstOrDefault(t => t.Name == file[AttrTable]);
+            string sBase = table != null ? GetTableFolder(table)
+                : GetTemplateTypeFromExtension(file[AttrExtension]) == TemplateTypeEnum.Email ? emailTopNodeName : docTopNodeName;
             string sFolder = file[AttrFolder];
-            return string.IsNullOrEmpty(sFolder) ? GetTableFolder(table) : GetTableFolder(table) + "/" + sFolder;
+            return string.IsNullOrEmpty(sFolder) ? sBase : sBase + "/" + sFolder;
         }
 
         private static IEnumerable<TemplateFile> FilesIn(string sCategory)
@@ -337,8 +333,7 @@ namespace Nordalix.TemplateManager.Addin
         /// </summary>
         private static List<TemplateFile> FilesBelow(string sCategory)
         {
-            return Admin.Files.AsEnumerable().Where(f => IgnoreCase.Equals(GetCategory(f), sCategory)
-                || GetCategory(f).StartsWith(sCategory + "/", StringComparison.OrdinalIgnoreCase)).ToList();
+            return Admin.Files.AsEnumerable().Where(f => IsSameOrBelow(GetCategory(f), sCategory)).ToList();
         }
 
         /// <summary>
@@ -350,9 +345,9 @@ namespace Nordalix.TemplateManager.Addin
             string sFolder;
             if (!ResolveCategory(sCategory, out table, out sFolder))
             {
-                throw new ArgumentException("No table holds templates in " + sCategory, "sCategory");
+                throw new ArgumentException("No root holds " + sCategory, "sCategory");
             }
-            file[AttrTable] = table.Name;
+            file[AttrTable] = table?.Name ?? string.Empty;
             file[AttrFolder] = sFolder;
         }
 
@@ -379,8 +374,8 @@ namespace Nordalix.TemplateManager.Addin
         #region Folders
 
         /// <summary>
-        /// Renames a folder and every path below it. A root or table folder, a path in another
-        /// table or a name another folder has cannot be renamed. A folder without templates lives
+        /// Renames a folder and every path below it. A root or table folder cannot be renamed,
+        /// nor moved into another table, nor given a name another folder has. A folder without templates lives
         /// only in the view, so its rename succeeds here at once.
         /// </summary>
         public static bool ChangeFolderName(string sNewCategory, string sOldCategory)
@@ -415,8 +410,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             Table table;
             string sFolder;
-            if (IsSystemCategory(sCategory) || IgnoreCase.Equals(sTargetCategory, sCategory)
-                || sTargetCategory.StartsWith(sCategory + "/", StringComparison.OrdinalIgnoreCase)
+            if (IsSystemCategory(sCategory) || IsSameOrBelow(sTargetCategory, sCategory)
                 || !ResolveCategory(sTargetCategory, out table, out sFolder))
             {
                 return sCategory;
@@ -487,8 +481,9 @@ namespace Nordalix.TemplateManager.Addin
         #region Templates
 
         /// <summary>
-        /// Adds a template made for the table its folder belongs to and returns its item, or null
-        /// where it was not added. A null content stores an empty file.
+        /// Adds a template made for the table its folder belongs to (none outside the table
+        /// folders) and returns its item, or null where it was not added: without a name or
+        /// outside the roots. A null content stores an empty file.
         /// </summary>
         public static ExplorerItem AddTemplate(string sName, string sExtension, string sCategory, string sDescription, byte[] content)
         {
@@ -509,9 +504,9 @@ namespace Nordalix.TemplateManager.Addin
             }
 
             TemplateFile file = Admin.AddFile();
+            file[AttrExtension] = sExtension;
             SetCategory(file, sCategory);
             file[AttrName] = GetNewUniqueName(FilesIn(sCategory).Where(f => f != file).Select(f => f[AttrName]), sName);
-            file[AttrExtension] = sExtension;
             file[AttrDescription] = sDescription ?? string.Empty;
             file.Content = content ?? new byte[0];
             SetCreated(file);

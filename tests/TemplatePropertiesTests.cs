@@ -27,7 +27,7 @@ namespace Nordalix.TemplateManager.Addin.Tests
             Assert.Equal(new[] { docs + "/company", docs + "/company/Offers", docs + "/company/Offers/2024", docs + "/person" }, TP.GetDocCategories());
             Assert.Equal(new[] { host.Emails + "/helpdesk" }, TP.GetEmailCategories());
             Assert.Equal(new[] { "company", "person" }, TP.GetSubCategories(docs).Select(f => f.Name));
-            Assert.Equal(new[] { "helpdesk" }, TP.GetSubCategories(host.Emails).Select(f => f.Name));
+            Assert.Empty(TP.GetSubCategories(host.Emails));
 
             var offer = TP.GetTemplateFiles(docs + "/company/Offers/2024").Single();
             Assert.Equal(new[] { "Offer", "docx", "company", docs + "/company/Offers/2024", "Anna Admin" },
@@ -66,6 +66,8 @@ namespace Nordalix.TemplateManager.Addin.Tests
             }
 
             Edit();
+            TP.Terminate();
+            TP.Terminate();
             Assert.True(TP.ChangeHasOccured());
             Assert.Equal(new[] { "Quote", "Sheet" }, TP.GetTemplateFiles(person).Select(f => f.Name).OrderBy(n => n));
 
@@ -85,17 +87,18 @@ namespace Nordalix.TemplateManager.Addin.Tests
         }
 
         [Fact]
-        public void AddTemplate_NeedsATableAndANewName()
+        public void AddTemplate_IsMadeForTheTableOfItsFolderUnderANewName()
         {
             var host = new Host().Open();
             string company = host.Documents + "/company";
 
-            Assert.Null(TP.AddTemplateFile("Mail", "msg", host.Emails, null, null));
-            Assert.Null(TP.AddTemplateFile("Letter", "docx", host.Documents, null, null));
+            Assert.Null(TP.AddTemplateFile("Letter", "docx", "Elsewhere", null, null));
             Assert.Null(TP.AddTemplateFile("", "docx", company, null, null));
             Assert.False(TP.ChangeHasOccured());
 
-            Assert.Equal("helpdesk", TP.AddTemplateFile("Mail", "msg", host.Emails + "/helpdesk", "Answer", null).Source);
+            Assert.Equal("helpdesk", TP.AddTemplateFile("Mail", "msg", host.Emails + "/helpdesk/Answers", "Answer", null).Source);
+            Assert.Equal("", TP.AddTemplateFile("Letter", "docx", host.Documents + "/General", null, null).Source);
+            Assert.Contains(host.Documents + "/General", TP.GetDocCategories());
             TP.AddTemplateFile("Offer", "docx", company, null, null);
             Assert.Equal("offer (2)", TP.AddTemplateFile("offer", "xlsx", company, null, null).Name);
         }
