@@ -116,8 +116,8 @@ namespace Nordalix.TemplateManager.Addin
         {
             Panel.SetZIndex(fs, _iNextZValue);
             fs.Margin = new Thickness(0.0, _iNextTopValue, 0.0, 0.0);
-            // The separator's Height is cast to int before it is added. A fractional height is
-            // truncated, and an unset Height (NaN) does not give a usable offset.
+            // The separator's fixed Height (FolderSeparator.xaml) is cast to int before it is
+            // added, so a fractional height would be truncated.
             _iNextTopValue += (int)fs.Height;
             _iNextZValue--;
         }

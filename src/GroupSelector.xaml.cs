@@ -94,12 +94,17 @@ namespace Nordalix.TemplateManager.Addin
         /// <returns>List of all groups that are checked in the list.</returns>
         public IEnumerable<Group> GetCheckedGroups()
         {
+            // Until the popup has opened and the list has loaded, the check boxes do not exist,
+            // so the groups given to SetCheckedGroups still stand.
+            if (!_bListBoxIsLoaded)
+            {
+                return _lInitialSetGroups;
+            }
             List<Group> checkedGroupList = new List<Group>();
             IEnumerable<ListBoxItem> lbItems = groupPopupContainer.Items.OfType<ListBoxItem>();
             lbItems.ToList().ForEach(item =>
             {
-                // The check box exists only after the item template is applied, so items that were
-                // never realised are skipped and count as unchecked.
+                // The list has loaded, so every item's template holds its check box.
                 var checkbox = item.Template.FindName("cBox", item) as CheckBox;
 
                 if (checkbox != null)

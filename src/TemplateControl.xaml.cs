@@ -494,9 +494,9 @@ namespace Nordalix.TemplateManager.Addin
 				return;
 			}
 
-			// Single() throws unless Find returns exactly one item, and a missing pool throws too.
-			// The caller must pass an existing category and a unique old name.
-			ExplorerItem ti = GetPool(sCategory).Find(sOldNameAndExtension).Single();
+			// Single() throws unless exactly one item has the old name, and a missing pool throws
+			// too. The caller must pass an existing category and an existing old name.
+			ExplorerItem ti = GetPool(sCategory).Single(item => item.GetFileName() == sOldNameAndExtension);
 			if (GetPool(sCategory).Find(sNewNameAndExtension).Count > 0)
 			{
 				// Existing names are compared by folder segment or file name. The new name is made
@@ -681,6 +681,7 @@ namespace Nordalix.TemplateManager.Addin
 			}
 
 			CancelDragIcon();
+			e.Handled = true;
 		}
 
 		private void EditTemplate(ExplorerItem tIcon)
@@ -1733,9 +1734,14 @@ namespace Nordalix.TemplateManager.Addin
 		private void ConfirmIconNameChange()
         {
             ExplorerItem ti = iconView.GetSelectedItem();
-			// An unchanged label ends editing without any database call.
-			if (ti == null || ti.LabelFileName.Text == ti._sFileName + "." + ti._sFileExtension)
+			if (ti == null)
 			{
+				return;
+			}
+			// An unchanged label ends editing without any database call.
+			if (ti.LabelFileName.Text == ti._sFileName + "." + ti._sFileExtension)
+			{
+				CancelIconNameEditing();
 				return;
 			}
 

@@ -789,7 +789,7 @@ namespace Nordalix.TemplateManager.Addin
         /// </summary>
         public static void SetTemplateFile(string sName, string sExtension, int nID, string sCategory)
         {
-            FindFile(nID).Content = File.ReadAllBytes(GetTempFilePath(sName, sExtension, sCategory));
+            FindFile(nID).Content = ReadTempFile(GetTempFilePath(sName, sExtension, sCategory));
             Changed();
         }
 
@@ -808,9 +808,22 @@ namespace Nordalix.TemplateManager.Addin
                 return;
             }
 
-            file.Content = File.ReadAllBytes(sPath);
+            file.Content = ReadTempFile(sPath);
             addToOpenTemplates(sPath);
             Changed();
+        }
+
+        /// <summary>
+        /// Reads a temporary file that Office may still hold open for writing.
+        /// </summary>
+        private static byte[] ReadTempFile(string sPath)
+        {
+            using (FileStream stream = new FileStream(sPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (MemoryStream memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                return memory.ToArray();
+            }
         }
 
         /// <summary>

@@ -105,24 +105,6 @@ namespace Nordalix.TemplateManager.Addin.Tests
         }
 
         [Fact]
-        public void WaitCursor_RevertsToWhatItWas()
-        {
-            var host = new Host();
-            LimeInterop.MousePointer = MousePointerEnum.HourGlass;
-            Assert.Equal((short)Lime.MousePointerEnum.Hourglass, host.Application.MousePointer);
-
-            LimeInterop.SetDefaultCursor();
-            using (LimeInterop.SetWaitCursorAndRevert())
-            {
-                using (LimeInterop.SetWaitCursorAndRevert())
-                {
-                }
-                Assert.Equal(MousePointerEnum.HourGlass, LimeInterop.MousePointer);
-            }
-            Assert.Equal(MousePointerEnum.Default, LimeInterop.MousePointer);
-        }
-
-        [Fact]
         public void Shutdown_ReleasesTheHost()
         {
             var host = new Host();

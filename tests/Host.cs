@@ -29,12 +29,10 @@ namespace Nordalix.TemplateManager.Addin.Tests
 
         public Host(string locale = "en-us", bool singleDocumentTable = false)
         {
-            LDE.Class company = Database.Classes.Add("company", "Company");
+            LDE.Class company = Database.Classes.Add("company");
             company.Attributes.Add("templates", "document");
             company.Fields.Add("name", "Name", LDE.FieldTypeEnum.lkFieldTypeText, 64);
-            LDE.Field country = company.Fields.Add("country", "Country", LDE.FieldTypeEnum.lkFieldTypeOption, 0);
-            country.Options.Add("Sweden");
-            country.Options.Add("Norway");
+            company.Fields.Add("country", "Country", LDE.FieldTypeEnum.lkFieldTypeOption, 0);
             LDE.Field address = company.Fields.Add("postaladdress", "Postal address", LDE.FieldTypeEnum.lkFieldTypeText, 256);
             address.Label = LDE.FieldLabelEnum.lkFieldLabelBusinessAddress;
             address.Attributes.Add("height", "3");
@@ -44,7 +42,7 @@ namespace Nordalix.TemplateManager.Addin.Tests
 
             if (!singleDocumentTable)
             {
-                LDE.Class person = Database.Classes.Add("person", "Person");
+                LDE.Class person = Database.Classes.Add("person");
                 person.Attributes.Add("templates", "document");
                 person.Fields.Add("firstname", "First name", LDE.FieldTypeEnum.lkFieldTypeText, 32);
                 LDE.Field employer = person.Fields.Add("company", "Employer", LDE.FieldTypeEnum.lkFieldTypeLink, 0);
@@ -52,9 +50,9 @@ namespace Nordalix.TemplateManager.Addin.Tests
                 persons.LinkedField = employer;
             }
 
-            LDE.Class helpdesk = Database.Classes.Add("helpdesk", "Helpdesk");
+            LDE.Class helpdesk = Database.Classes.Add("helpdesk");
             helpdesk.Attributes.Add("templates", "email");
-            Database.Classes.Add("coworker", "Coworker");
+            Database.Classes.Add("coworker");
 
             Database.Groups.Add("Sales");
             Database.Groups.Add("Support");

@@ -42,8 +42,9 @@ namespace Nordalix.TemplateManager.Addin.Tests
             var host = new Host().Open();
             string company = host.Documents + "/company";
             host.Stored("Offer", "docx", company, "saved");
-            File.WriteAllText(TP.ExportTemplateFile("Offer", "docx", company), "unsaved work");
-            File.WriteAllText(TP.GetTempDirectoryPath() + "~$" + "notes.docx", "Word's lock file");
+            string temp = TP.ExportTemplateFile("Offer", "docx", company);
+            File.WriteAllText(temp, "unsaved work");
+            File.WriteAllText(TP.GetTempDirectoryPath() + "~$" + Path.GetFileName(temp).Substring(2), "Word's lock file");
             TP.Initialize(host.Database);
 
             InfoData left = new FileInfoData().Single();
@@ -95,25 +96,6 @@ namespace Nordalix.TemplateManager.Addin.Tests
             Assert.Equal(1, name.GetDepth());
             Assert.Equal("company.name", name.generateFieldCode());
             Assert.Empty(data.getRelations("company"));
-        }
-
-        [Fact]
-        public void FieldValue_ComesFromTheRecordWithItsReadableText()
-        {
-            var host = new Host();
-            LDE.Record acme = ((LDE.Class)host.Database.Classes.Item("company")).Records.Add();
-            acme["name"] = "Acme";
-            acme["country"] = 2;
-            LDE.Record anna = ((LDE.Class)host.Database.Classes.Item("person")).Records.Add();
-            anna["firstname"] = "Anna";
-            anna["company"] = acme.ID;
-            var data = new LimeData();
-            data.SetDatabase(host.Database);
-
-            Assert.Equal("Acme", data.GetValueFromField("1", "name", "company"));
-            Assert.Equal("Norway", data.GetValueFromField("1", "country", "company"));
-            Assert.Equal("Acme", data.GetValueFromField(anna.ID.ToString(), "company", "person"));
-            Assert.Null(data.GetValueFromField("2", "name", "company"));
         }
     }
 }

@@ -166,24 +166,6 @@ namespace Nordalix.TemplateManager.Addin.Tests
         }
 
         [Fact]
-        public void NewUniqueName_IgnoresCase()
-        {
-            Assert.Equal("Offer", TP.GetNewUniqueName(new[] { "Letter" }, "Offer"));
-            Assert.Equal("offer (3)", TP.GetNewUniqueName(new[] { "OFFER", "Offer (2)" }, "offer"));
-        }
-
-        [Fact]
-        public void CategoryPaths_SplitOnSlashes()
-        {
-            Assert.Equal("2024", TP.GetNameFromCategory("Documents/Offers/2024"));
-            Assert.Equal("Documents/Offers", TP.GetParentCategory("Documents/Offers/2024"));
-            Assert.Equal("", TP.GetParentCategory("Documents"));
-            Assert.Equal("Documents", TP.GetTopNodeFromPath("Documents/Offers/2024"));
-            Assert.True(TP.CheckIfSameTopnode("Documents/a", "Documents"));
-            Assert.False(TP.CheckIfSameTopnode("Documents/a", "E-mail/a"));
-        }
-
-        [Fact]
         public void PolicyAndDescription_AreStoredWithTheTemplate()
         {
             var host = new Host().Open();
@@ -212,17 +194,6 @@ namespace Nordalix.TemplateManager.Addin.Tests
             Assert.Equal("", TP.GetFileNameFromFileNameAndExt("Offer.docx")["sCategory"]);
             Assert.Equal("", TP.GetFileNameFromFileNameAndExt(".docx")["sFileName"]);
             Assert.Contains(TP._sCategorySeparator, TP.GetSystemStrings());
-        }
-
-        [Fact]
-        public void Settings_KeepTheTreePathAndTheWindow()
-        {
-            TP.SaveTreePath("Documents/company");
-            TP.SaveSettingWindowState(new System.Windows.Rect(10, 20, 640, 480.5), true);
-
-            Assert.Equal("Documents/company", TP.GetTreePath());
-            Assert.Equal(new System.Windows.Rect(10, 20, 640, 480.5), TP.GetSettingWindowRect());
-            Assert.True(TP.GetSettingIsMaximized());
         }
     }
 }

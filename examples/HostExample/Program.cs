@@ -56,7 +56,7 @@ namespace HostExample
 
             addin.OnBeginShutdown(ref custom);
             addin.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-            Console.WriteLine("OnBeginShutdown, OnDisconnection: the add-in let go of the host.");
+            Console.WriteLine("OnBeginShutdown, OnDisconnection: both returned.");
         }
 
         /// <summary>
@@ -66,13 +66,13 @@ namespace HostExample
         private static LDE.Database CreateDatabase()
         {
             var database = new LDE.Database();
-            LDE.Class company = database.Classes.Add("company", "Company");
+            LDE.Class company = database.Classes.Add("company");
             company.Attributes.Add("templates", "document");
             company.Fields.Add("name", "Name", LDE.FieldTypeEnum.lkFieldTypeText, 64);
-            LDE.Class person = database.Classes.Add("person", "Person");
+            LDE.Class person = database.Classes.Add("person");
             person.Attributes.Add("templates", "document");
             person.Fields.Add("firstname", "First name", LDE.FieldTypeEnum.lkFieldTypeText, 32);
-            LDE.Class helpdesk = database.Classes.Add("helpdesk", "Helpdesk");
+            LDE.Class helpdesk = database.Classes.Add("helpdesk");
             helpdesk.Attributes.Add("templates", "email");
             helpdesk.Fields.Add("title", "Title", LDE.FieldTypeEnum.lkFieldTypeText, 128);
             database.Users.Add("Anna Admin", true);

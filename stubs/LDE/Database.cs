@@ -12,7 +12,6 @@ namespace LDE
     public enum FieldTypeEnum
     {
         lkFieldTypeText,
-        lkFieldTypeInteger,
         lkFieldTypeOption,
         lkFieldTypeLink,
         lkFieldTypeMultiLink
@@ -60,14 +59,9 @@ namespace LDE
     {
         private readonly List<Class> _classes = new List<Class>();
 
-        public int Count
+        public Class Add(string name)
         {
-            get { return _classes.Count; }
-        }
-
-        public Class Add(string name, string localName)
-        {
-            var ldeClass = new Class(name, localName);
+            var ldeClass = new Class(name);
             _classes.Add(ldeClass);
             return ldeClass;
         }
@@ -98,18 +92,15 @@ namespace LDE
 
     public class Class
     {
-        internal Class(string name, string localName)
+        internal Class(string name)
         {
             Name = name;
-            LocalName = localName;
             Fields = new Fields(this);
             Records = new Records();
             Attributes = new Attributes();
         }
 
         public string Name { get; private set; }
-
-        public string LocalName { get; private set; }
 
         public Fields Fields { get; private set; }
 
@@ -235,13 +226,6 @@ namespace LDE
     {
         private readonly List<Option> _options = new List<Option>();
 
-        public Option Add(string text)
-        {
-            var option = new Option(_options.Count + 1, text);
-            _options.Add(option);
-            return option;
-        }
-
         public IEnumerator<Option> GetEnumerator()
         {
             return _options.GetEnumerator();
@@ -255,12 +239,6 @@ namespace LDE
 
     public class Option
     {
-        internal Option(int id, string text)
-        {
-            ID = id;
-            Text = text;
-        }
-
         public int ID { get; private set; }
 
         public string Text { get; private set; }
@@ -269,18 +247,6 @@ namespace LDE
     public class Records : IEnumerable<Record>
     {
         private readonly List<Record> _records = new List<Record>();
-
-        public int Count
-        {
-            get { return _records.Count; }
-        }
-
-        public Record Add()
-        {
-            var record = new Record(_records.Count + 1);
-            _records.Add(record);
-            return record;
-        }
 
         public IEnumerator<Record> GetEnumerator()
         {
@@ -300,11 +266,6 @@ namespace LDE
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-        internal Record(int id)
-        {
-            ID = id;
-        }
-
         public int ID { get; private set; }
 
         public object this[string fieldName]
@@ -314,7 +275,6 @@ namespace LDE
                 object value;
                 return _values.TryGetValue(fieldName, out value) ? value : null;
             }
-            set { _values[fieldName] = value; }
         }
     }
 

@@ -45,11 +45,6 @@ namespace Lime
     {
         private readonly List<PropertyPage> _pages = new List<PropertyPage>();
 
-        public int Count
-        {
-            get { return _pages.Count; }
-        }
-
         public void Add(PropertyPage page)
         {
             _pages.Add(page);

@@ -45,11 +45,6 @@ namespace Nordalix.Database.Administration.Full
             _items = items.ToList();
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
         internal void Add(T item)
         {
             _items.Add(item);
