@@ -96,7 +96,7 @@ namespace Nordalix.TemplateManager.Addin
                 {
                     tempPath += "doc16.png";
                 }
-                else if (ext.StartsWith("xls"))
+                else if (ext.StartsWith("xls", System.StringComparison.OrdinalIgnoreCase))
                 {
                     tempPath += "xls16.png";
                 }

@@ -54,6 +54,7 @@ namespace Nordalix.TemplateManager.Addin
                  InSize = System.Windows.Forms.TextRenderer.MeasureText(this.TextBox_In.Text, FolderFont),
                  FolderNameSize = System.Windows.Forms.TextRenderer.MeasureText(this.TextBox_FolderName.Text, FolderFont),
                  CountSize = System.Windows.Forms.TextRenderer.MeasureText(this.TextBox_Count.Text, FolderFont);
+            FolderFont.Dispose();
             // Collapsed boxes still add their measured text width; only their margins are left
             // out.
             int allNumbers =

@@ -172,7 +172,7 @@ namespace Nordalix.TemplateManager.Addin
 
                 this.groupPopup.IsOpen = true;
                 // With StaysOpen false, a click outside closes the popup, and groupPopup_Closed
-                // then resets the toggle flag.
+                // then resets the toggle flag, unless the click was on the button.
                 groupPopup.StaysOpen = false;
 
                 this._bToggleGroups = true;
@@ -273,7 +273,9 @@ namespace Nordalix.TemplateManager.Addin
 
         private void groupPopup_Closed(object sender, System.EventArgs e)
         {
-            if (_bToggleGroups)
+            // A click on the button closes the popup before its Click runs; the flag is kept
+            // then, so that Click only resets it instead of reopening the popup.
+            if (_bToggleGroups && !new Rect(groupButton.RenderSize).Contains(Mouse.GetPosition(groupButton)))
             {
                 _bToggleGroups = false;
             }

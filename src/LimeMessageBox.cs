@@ -170,8 +170,8 @@ namespace Nordalix.TemplateManager.Addin {
         /// propagate.
         /// </summary>
         private static int ShowCore(string text, string caption, int style) {
-            // The body is composed once for both paths. The host call takes no caption, so the
-            // caption goes into the body text.
+            // The host call takes no caption, so the caption goes into the body text. The local
+            // box shows the caption as its title and the text alone.
             var body = Compose(text, caption, style);
 
             var application = LimeInterop.Application;
@@ -187,7 +187,7 @@ namespace Nordalix.TemplateManager.Addin {
                 }
             }
 
-            return ShowLocally(body, caption, style);
+            return ShowLocally(text, caption, style);
         }
 
         private static int ShowLocally(string body, string caption, int style) {

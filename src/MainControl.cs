@@ -23,11 +23,11 @@ namespace Nordalix.TemplateManager.Addin
         private TemplateControl templateControl1;
         
         /// <summary>
-        /// Constructor for the flik control.
+        /// Constructor for the flik control. Takes the host's application and database, as the
+        /// add-in does; Activate builds the controls.
         /// </summary>
-        public MainControl()
+        public MainControl() : this(Nordalix.Addin.LimeInterop.Application, Nordalix.Addin.LimeInterop.Database)
         {
-            this.InitializeComponent();
         }
 
         /// <summary>

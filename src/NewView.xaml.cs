@@ -39,14 +39,14 @@ namespace Nordalix.TemplateManager.Addin
             else
             {
                 // _lsetInitial refers to the caller's list itself, so the extra settings are
-                // appended to the list that was passed in.
+                // appended to the list that was passed in, and none are left for "More".
                 _lsetInitial = lsetInitial;
+                _lsetMore = new List<SettingComboBox>();
                 foreach (SettingComboBox setting in lsetMore)
                 {
                     _lsetInitial.Add(setting);
-                    // The "More" panel is hidden only when lsetMore has at least one entry.
-                    this.Panel_More.Visibility = System.Windows.Visibility.Hidden;
                 }
+                this.Panel_More.Visibility = System.Windows.Visibility.Hidden;
                 // With more than five settings in all, the list will scroll inside the 75-high
                 // viewer, so it gets the framed look that the expanded state has.
                 if (5 < lsetInitial.Count)

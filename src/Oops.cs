@@ -80,7 +80,7 @@ namespace Nordalix.TemplateManager.Addin
             string rootCause = ExtractRootCause(exception);
 
             // Remove exception from message to avoid repitition
-            message = message.Replace(except, "").Trim();
+            message = (except == "" ? message : message.Replace(except, "")).Trim();
 
             // Reflection wraps the real exception, so the fallback message is taken from the inner
             // one. rootCause needs no unwrapping, since it already recurses to the innermost.

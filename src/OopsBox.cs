@@ -85,11 +85,11 @@ namespace Nordalix.TemplateManager.Addin {
             String to = "error.reports@support.example";
             String subject = "Lime CRM Error report";
             // %0A is a URL-encoded line feed in the mailto body. Each line feed in the details
-            // becomes two, so every line is followed by a blank line.
+            // becomes two, so every line is followed by a blank line. The texts are URL-encoded.
             String body = "ERROR REPORT%0A%0A" +
-                 this.Text + "%0A%0A" +
-                 this.messageTextBox.Text + "%0A%0A" +
-                 this.detailsTextBox.Text.Replace("\n", "%0A%0A");
+                 Uri.EscapeDataString(this.Text) + "%0A%0A" +
+                 Uri.EscapeDataString(this.messageTextBox.Text) + "%0A%0A" +
+                 Uri.EscapeDataString(this.detailsTextBox.Text.Replace("\n", "\n\n"));
             Process.Start(
                 String.Format(
                     "mailto:{0}?subject={1}&body={2}",

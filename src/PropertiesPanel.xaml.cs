@@ -129,10 +129,10 @@ namespace Nordalix.TemplateManager.Addin
             {
                 // A table is the top node itself when there is one table (no '/') or one level
                 // below it (one '/') when there are several. The name is checked against the table
-                // list from GetEmailTables.
+                // list from GetDocTables.
                 if (sPath.Count(c => c == '/') == (TemplateProperties.HasMultipleDocTables ? 1 : 0))
                 {
-                    return TemplateProperties.GetEmailTables().Exists(emailTable => emailTable.Name.CompareTo(folderName) == 0);
+                    return TemplateProperties.GetDocTables().Exists(docTable => docTable.Name.CompareTo(folderName) == 0);
                 }
             }
             return false;

@@ -82,7 +82,8 @@ namespace Nordalix.TemplateManager.Addin
             try
             {
                 // Checkboxes exist only inside generated item containers, so each one is found by
-                // walking the visual tree of its ListBoxItem rather than through the data item.
+                // walking the visual tree of its ListBoxItem rather than through the data item. The
+                // list does not virtualize, so every item has its container and keeps its check.
                 for(int i = 0; i < this.ListBoxValues.Items.Count; i++)
                 {
                     ListBoxItem myListBoxItem = (ListBoxItem)(this.ListBoxValues.ItemContainerGenerator.ContainerFromIndex(i));
@@ -172,8 +173,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             for(int ii = 0; ii < this.ListBoxValues.Items.Count; ii++)
             {
-                // A null container (item never generated) makes the cast chain below throw, and
-                // that exception escapes the Closed handler.
+                // Every item has its container, since the list does not virtualize.
                 ListBoxItem myListBoxItem = (ListBoxItem)(this.ListBoxValues.ItemContainerGenerator.ContainerFromIndex(ii));
                 ContentPresenter myContentPresenter = FindVisualChild<ContentPresenter>(myListBoxItem);
                 CheckBox itemCheckbox = (CheckBox)myContentPresenter.ContentTemplate.FindName("ToRemoveCheckbox", myContentPresenter);

@@ -160,12 +160,13 @@ namespace Nordalix.TemplateManager.Addin
                 if(nHits == 0)
                 {
                     this.HitCountGrid.ToolTip = Bundle.GetString("SearchBox.NoHits");
+                    this.HitCountGrid.Background = _brHitCountHighlight;
                 }
                 else
                 {
                     this.HitCountGrid.ToolTip = Bundle.GetString("SearchBox.NbrOfHits", nHits.ToString(), nCapacity.ToString());
-                    // The count grid is made transparent only when there are hits; with zero hits
-                    // it keeps whatever background it had before.
+                    // The count grid is transparent when there are hits; with zero hits it takes
+                    // the highlight colour.
                     this.HitCountGrid.Background = System.Windows.Media.Brushes.Transparent;
                     this.HitCountLabel.Foreground = System.Windows.Media.Brushes.DarkGray; //note: background applied to HitCountGrid!
                 }

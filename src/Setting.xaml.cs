@@ -156,6 +156,7 @@ namespace Nordalix.TemplateManager.Addin
                 System.Drawing.Font font = new System.Drawing.Font(ComboBox_Options.FontFamily.ToString(),
                     (float)(ComboBox_Options.FontSize));
                 var textSize = System.Windows.Forms.TextRenderer.MeasureText(chosenValue, font);
+                font.Dispose();
                 if (string.Empty != chosenValue && textSize.Width > ComboBox_Options.ActualWidth)
                 {
                     ComboBox_Options.ToolTip = chosenValue;

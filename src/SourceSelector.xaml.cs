@@ -11,7 +11,7 @@ namespace Nordalix.TemplateManager.Addin
     {
         /// <summary>
         /// True while the popup was opened by the button. The next click only resets it, and
-        /// closing the popup resets it too.
+        /// closing the popup resets it too, unless that click on the button closed it.
         /// </summary>
         private bool _bToggleGroups;
 
@@ -62,7 +62,8 @@ namespace Nordalix.TemplateManager.Addin
 
         public string GetCheckedClass()
         {
-            return ((groupPopupContainer.SelectedItem as ListBoxItem).Content as string);
+            // The item shows the table's icon; its Tag is the table. Null when nothing is selected.
+            return ((groupPopupContainer.SelectedItem as ListBoxItem)?.Tag as Table)?.Name;
         }
 
         #region Events
@@ -146,7 +147,7 @@ namespace Nordalix.TemplateManager.Addin
 
         private void groupPopup_Closed(object sender, System.EventArgs e)
         {
-            if (this._bToggleGroups)
+            if (this._bToggleGroups && !new Rect(this.groupButton.RenderSize).Contains(Mouse.GetPosition(this.groupButton)))
                 this._bToggleGroups = false;
         }
         #endregion

@@ -231,8 +231,10 @@ namespace Nordalix.GUI {public static class IconHelper {
 	    DeleteObject(IconInfo.hbmMask); 
 
 		//if no alpha chanel present use the ins...
-		if (Image.GetPixelFormatSize(bmp.PixelFormat) < 32)
+		if (Image.GetPixelFormatSize(bmp.PixelFormat) < 32) {
+			bmp.Dispose();
 			return ico.ToBitmap();
+		}
 
 		//now test the bitmap to find if there are non alpha pixels
 		Rectangle bmpBounds = new Rectangle(0, 0, bmp.Width, bmp.Height);
@@ -275,12 +277,17 @@ namespace Nordalix.GUI {public static class IconHelper {
 
 		if (bIsAlphaBitmap) {
 
-			//the new alpha bitmap
-			return new Bitmap(AlphaBitmap);	 
+			//the new alpha bitmap, copied before the bitmaps holding its pixels are freed
+			Bitmap alphaCopy = new Bitmap(AlphaBitmap);
+			AlphaBitmap.Dispose();
+			bmp.Dispose();
+			return alphaCopy;
 		} else {
 
 			//the bitmap toicon returns.
-			return new Bitmap(ico.ToBitmap()); 
+			AlphaBitmap.Dispose();
+			bmp.Dispose();
+			return ico.ToBitmap(); 
 		}
 	}
 }}
