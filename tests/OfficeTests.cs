@@ -96,6 +96,12 @@ namespace Nordalix.TemplateManager.Addin.Tests
             Assert.Equal(1, name.GetDepth());
             Assert.Equal("company.name", name.generateFieldCode());
             Assert.Empty(data.getRelations("company"));
+
+            // The constructor's document list needs WPF, which Mono has not; the mapping needs
+            // none of the instance.
+            var app = (OfficeApplication)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(OfficeApplication));
+            Assert.Equal("vbscript:ActiveUser.Record.Value(\"email\")", app.CheckIfCustomProperty(Language.Bundle.GetString("OfficeCommandBar.ActiveUser_E-mail")));
+            Assert.Equal("vbscript:ActiveUser.Record.Value(\"cellphone\")", app.CheckIfCustomProperty(Language.Bundle.GetString("OfficeCommandBar.ActiveUser_CellphoneNumber")));
         }
     }
 }

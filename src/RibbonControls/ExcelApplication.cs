@@ -210,8 +210,8 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 				catch (Exception)
 				{
 					// If Open throws, for example because a workbook with that name is already
-					// loaded, the code tries to get it from the Workbooks collection by the same
-					// path.
+					// loaded, the code tries to get it from the Workbooks collection by its file
+					// name, which is what Item takes.
 					try
 					{
 						oDoc_Late = excelWorkbooksLate.GetType().InvokeMember_AuditLog(
@@ -219,7 +219,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 							BindingFlags.GetProperty,
 							null,
 							excelWorkbooksLate,
-							new object[] { sPathToTemporaryFile },
+							new object[] { System.IO.Path.GetFileName(sPathToTemporaryFile) },
 							this._cultureInfo);
 					}
 					catch (Exception)

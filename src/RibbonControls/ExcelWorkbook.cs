@@ -164,9 +164,10 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 				}
 				catch (Exception e)
 				{
-					// A failed save is only traced. The code still marks the workbook saved and
-					// pushes it to the parent.
+					// A failed save is traced and left to Excel's own save, which reports its
+					// error. The workbook is not marked saved nor pushed to the parent.
 					Trace.WriteLine(string.Format("Failed to save document. {0}", e));
+					return;
 				}
 				finally
 				{
@@ -223,6 +224,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 				if (dr == DialogResult.Cancel)
 				{
 					Cancel = true;
+					this._bIsClosing = false;
 				}
 				else if (dr == DialogResult.Yes)
 				{
@@ -353,6 +355,10 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 			}
 			catch
 			{
+			}
+			finally
+			{
+				aProcess?.Dispose();
 			}
 		}
 

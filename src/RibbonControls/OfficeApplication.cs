@@ -105,7 +105,13 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         public void AddDocument(OfficeDocument oDoc)
         {
             // removes already closed documents, and old instances of the current document.
-            int nDocsRemoved = listOfOfficeDocuments.RemoveAll(item => !item.IsOpen() || item.ID == oDoc.ID);
+            int nDocsRemoved = listOfOfficeDocuments.RemoveAll(item =>
+            {
+                bool bRemove = !item.IsOpen() || item.ID == oDoc.ID;
+                if (bRemove)
+                    item.Dispose();
+                return bRemove;
+            });
 
             if (nDocsRemoved > 0)
                 LimeLog.AddDebugLog(_logLocalizationText, String.Format("Removed {0} old documents", nDocsRemoved));
@@ -154,15 +160,15 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_Description"))
                 sFieldCode = "vbscript:ActiveUser.Record.Description";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_E-mail"))
-                sFieldCode = "vbscript:ActiveUser.Record.Description";
+                sFieldCode = "vbscript:ActiveUser.Record.Value(\"email\")";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_Office_Address"))
-                sFieldCode = "vbscript:ActiveUser.Record.Description";
+                sFieldCode = "vbscript:ActiveUser.Record.Value(\"officeaddress\")";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_Title"))
-                sFieldCode = "vbscript:ActiveUser.Record.Description";
+                sFieldCode = "vbscript:ActiveUser.Record.Value(\"title\")";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_DirectNumber"))
-                sFieldCode = "vbscript:ActiveUser.Record.Description";
+                sFieldCode = "vbscript:ActiveUser.Record.Value(\"phone\")";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.ActiveUser_CellphoneNumber"))
-                sFieldCode = "vbscript:ActiveUser.Record.Description";
+                sFieldCode = "vbscript:ActiveUser.Record.Value(\"cellphone\")";
             else if (sFieldCode == Language.Bundle.GetString("OfficeCommandBar.Date_Now"))
                 sFieldCode = "vbscript:Date()";
 
@@ -432,8 +438,8 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         }
 
         /// <summary>
-        /// An existing instance of the same concrete type is disposed before the new one is
-        /// appended.
+        /// An existing instance of the same concrete type is removed and disposed before the new
+        /// one is appended.
         /// </summary>
         public void Add(OfficeApplication oApp)
         {
@@ -441,6 +447,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 
             if (oAppSingleton != null)
             {
+                listOfOfficeApplications.Remove(oAppSingleton);
                 oAppSingleton.Dispose();
             }
             listOfOfficeApplications.Add(oApp);

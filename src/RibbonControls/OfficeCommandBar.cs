@@ -258,7 +258,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             // 2013-06-11: set Source as made for type
             string sMadeFor = sSource;
             // Only the part before the first dot is used, so "a.b.c" becomes "a".
-            if (sSource.Contains('.'))
+            if (sSource != null && sSource.Contains('.'))
                 sMadeFor = sSource.Split('.').First();
 
             // The head popup created by AddControlCodePopup above must already exist here.

@@ -87,9 +87,10 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
                 // If LiveLink is closing we cannot save changes thus we close the document.
                 if (_bIsClosing)
                 {
-                    // When closing, the document is dropped from tracking, but the watcher below
-                    // is still armed.
+                    // When closing, the document is dropped from tracking and the watcher is not
+                    // armed, since no change event could find the document.
                     RemoveDocument(document);
+                    return;
                 }
 
                 // The counter and EnableRaisingEvents change together under this lock, because

@@ -313,13 +313,16 @@ namespace Nordalix.Addin {
         public static void Terminate() {
             
             // COM references are released first. The cached fields are then cleared so the lazy
-            // getters read from the new application after a later Initialize.
+            // getters read from the new application after a later Initialize. The logger is
+            // kept, so code that logs after Terminate (finalizers) still can.
             ComReferenceContainer.Terminate();
+            m_pActiveUser = null;
             m_pUsers = null;
             m_pExplorers = null;
             m_pClasses = null;
             m_pDatabase = null;
             m_pSettings = null;
+            m_pLog = null;
             m_pApplication = null;
         }
     }

@@ -62,8 +62,8 @@ namespace Nordalix.Addin {
 		///</summary>
 		public static void AddErrorLog(string location, string number, string message) {
 
-			// This overload writes at warning level, formatted as "message (number at location)".
-			LimeInterop.Logger.LogWarning($"{message} ({number} at {location})");
+			// This overload writes at error level, formatted as "message (number at location)".
+			LimeInterop.Logger.LogError($"{message} ({number} at {location})");
 		}
 		
 		///<summary>
