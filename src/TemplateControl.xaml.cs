@@ -421,9 +421,10 @@ namespace Nordalix.TemplateManager.Addin
 				return;
 			}
 
-			pool.ChangeNameAndCategory(sNewCategory);
-
+			// The subfolders are looked up while the pool still has its old name.
 			var folders = GetSubFoldersInPool(sOldCategory).Select(TemplateProperties.GetNameFromCategory);
+
+			pool.ChangeNameAndCategory(sNewCategory);
 			foreach (string f in folders)
 			{
 				RecurseChangeNameOnPool(sOldCategory + "/" + f, sNewCategory + "/" + f);
@@ -743,14 +744,13 @@ namespace Nordalix.TemplateManager.Addin
 			// Log open file events (anonymized).
 			StatsWrapper.LogOpenFileType(sFileExtension);
 
-			// "doc", "docx", "ppt", "pptx", "msg" and "pdf" match regardless of case.
-			// StartsWith("xls") is case-sensitive, so only lowercase Excel extensions match. Other
-			// types open nothing, but the temp path is still registered.
+			// "doc", "docx", "ppt", "pptx", "msg", "pdf" and any extension starting with "xls" match
+			// regardless of case. Other types open nothing, but the temp path is still registered.
 			if (string.Compare(sFileExtension, "doc", true) == 0 || string.Compare(sFileExtension, "docx", true) == 0)
 			{
 				OpenDocFile(tIcon, sFileExtension, bIsOpen, sPathToTemporaryFile);
 			}
-			else if (sFileExtension.StartsWith("xls"))
+			else if (sFileExtension.StartsWith("xls", StringComparison.OrdinalIgnoreCase))
 			{
 				OpenXlsFile(tIcon, sFileExtension, sPathToTemporaryFile);
 			}
@@ -1810,14 +1810,17 @@ namespace Nordalix.TemplateManager.Addin
                         sNewCategory = treeView.GetSelectedTopNode() + "/" + sNewNameAndExtension;
                     }
 
-                    // The tree, the icon and the pools are renamed before the database call; a
-                    // false result runs CancelIconNameEditing.
-                    ti.ConfirmNameChange(sNewNameAndExtension);
-                    treeView.ChangeNameOnFolderExternal(sInitialCategory, sNewCategory, sNewNameAndExtension);	
-				    ChangeNameOnPool(sInitialCategory, sNewCategory);
+                    // The database is renamed first; the icon, the tree and the pools follow only
+                    // when it succeeds, and a false result runs CancelIconNameEditing.
 					if (!TemplateProperties.ChangeFolderName(sNewCategory, sInitialCategory))
 					{
 						CancelIconNameEditing();
+					}
+					else
+					{
+						ti.ConfirmNameChange(sNewNameAndExtension);
+						treeView.ChangeNameOnFolderExternal(sInitialCategory, sNewCategory, sNewNameAndExtension);
+						ChangeNameOnPool(sInitialCategory, sNewCategory);
 					}
 				}
 
@@ -2070,6 +2073,8 @@ namespace Nordalix.TemplateManager.Addin
 			form.ShowDialog();
 			tc.SetInfoPanel(false);
 			SaveWindowState(form);
+			form.Dispose();
+			icon.Dispose();
 		}
 		
 		internal void SetInfoPanel(bool visible)

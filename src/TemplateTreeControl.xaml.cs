@@ -188,7 +188,7 @@ namespace Nordalix.TemplateManager.Addin
                                 imgIcon.Source = IconStore.GetCategoryIconSmall(category);
                             }
                         }
-                        IconStore.GetCategoryIconLarge(category);
+                        ParentControl.ChangeIconOnFolder(category, IconStore.GetCategoryIconLarge(category));
                     });
             }
             else
@@ -326,6 +326,8 @@ namespace Nordalix.TemplateManager.Addin
         {
             XmlElement xmlElemOld = (XmlElement)e.OldValue;
             XmlElement xmlElem = (XmlElement)e.NewValue;
+            if (xmlElem == null)
+                return;
 
             // Reselecting an element with identical markup does nothing; this also filters out a
             // refresh that rebuilt the same node.
@@ -887,6 +889,9 @@ namespace Nordalix.TemplateManager.Addin
 				{
 					xmlElem.Attributes["category"].Value = sNewCategory;
 					xmlElem.Attributes["header"].Value = sNewFolderName;
+					// Nested folders get their category paths rewritten too, as in ChangeNameOnFolder.
+					xmlElem.GetElementsByTagName("category").OfType<XmlElement>().ToList().ForEach(xSubElem =>
+						xSubElem.Attributes["category"].Value = xSubElem.Attributes["category"].Value.Replace(sOldCategory, sNewCategory));
 				}
 			}
         }
@@ -995,13 +1000,17 @@ namespace Nordalix.TemplateManager.Addin
                 // changed.
                 Threading.WaitForPriority(DispatcherPriority.Background);
                 ParentControl.ChangeNameOnPool(sOldCategory, sNewCategory);
-                // On failure only the element's own category is rolled back; its header and the
-                // descendants' rewritten categories keep the new values.
+                // On failure the element's category and header, the descendants' categories, the
+                // pools and the icon are rolled back to the old name.
                 if (!TemplateProperties.ChangeFolderName(sNewCategory, sOldCategory))
                 {
                     // Check if function returned false that the folder could not be renamed
                     // Then reset values and focus should then end up back on windows explorer
                     xmlElem.Attributes["category"].Value = sOldCategory;
+                    xmlElem.SetAttribute("header", oldname);
+                    xml_list.ForEach(xSubElem => xSubElem.Attributes["category"].Value = xSubElem.Attributes["category"].Value.Replace(sNewCategory, sOldCategory));
+                    ParentControl.ChangeNameOnPool(sNewCategory, sOldCategory);
+                    ParentControl.RenameIcon(sCurlevelCategory, sNewName, oldname);
                 }
             }
             else
@@ -1238,7 +1247,7 @@ namespace Nordalix.TemplateManager.Addin
 
             // Get the text from the textblock so its possible to see clients name of the folder
             string sText = tbTreeCurSel.Text;
-            System.Drawing.Font curFont = new System.Drawing.Font(tbTreeCurSel.FontFamily.ToString(), (float)tbTreeCurSel.FontSize);
+            using System.Drawing.Font curFont = new System.Drawing.Font(tbTreeCurSel.FontFamily.ToString(), (float)tbTreeCurSel.FontSize);
             ContentPresenter contentPresenter = GetContentPresenter(stpDocument);
 
             // Only show if the size is bigger than allowed size for stackpanel where content presenter
@@ -1316,8 +1325,7 @@ namespace Nordalix.TemplateManager.Addin
 
         public TreeViewItem GetParentTreeViewItem(string sCategory)
         {
-            // GetTreeViewItem may return null here, which would throw before the null check below.
-            var xmlElemx = GetTreeViewItem(sCategory).DataContext as XmlElement;
+            var xmlElemx = GetTreeViewItem(sCategory)?.DataContext as XmlElement;
 
             if (xmlElemx != null)
             {

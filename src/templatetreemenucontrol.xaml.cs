@@ -99,15 +99,19 @@ namespace Nordalix.TemplateManager.Addin
 		{
 			// set styles for both buttons
 			this.typeButton.Opacity = 1;
-			// Switching selection moves the hover handlers to the other button. Subscribing
-			// without unsubscribing first would stack handlers and start the storyboard more than
-			// once per hover.
+			// Switching selection moves the hover handlers to the other button. They are
+			// unsubscribed first so that a repeated click does not stack them and start the
+			// storyboard more than once per hover.
+			this.treeButton.MouseEnter -= this.treeButton_MouseEnter;
+			this.treeButton.MouseLeave -= this.treeButton_MouseLeave;
 			this.treeButton.MouseEnter += this.treeButton_MouseEnter;
 			this.treeButton.MouseLeave += this.treeButton_MouseLeave;
 
 			this.typeButton.MouseEnter -= this.typeButton_MouseEnter;
 			this.typeButton.MouseLeave -= this.typeButton_MouseLeave;
 
+			// A finished hover fade holds its value over the local opacity, so it is removed first.
+			this.treeButton.BeginAnimation(OpacityProperty, null);
 			this.treeButton.Opacity = 0.2;
 		}
 
@@ -122,12 +126,15 @@ namespace Nordalix.TemplateManager.Addin
 			this.treeButton.Opacity = 1;
 			// Mirror of typeButton_Click; both methods must stay symmetrical or one button keeps
 			// fading after it is selected.
+			this.typeButton.MouseEnter -= this.typeButton_MouseEnter;
+			this.typeButton.MouseLeave -= this.typeButton_MouseLeave;
 			this.typeButton.MouseEnter += this.typeButton_MouseEnter;
 			this.typeButton.MouseLeave += this.typeButton_MouseLeave;
 
 			this.treeButton.MouseEnter -= this.treeButton_MouseEnter;
 			this.treeButton.MouseLeave -= this.treeButton_MouseLeave;
 
+			this.typeButton.BeginAnimation(OpacityProperty, null);
 			this.typeButton.Opacity = 0.2;
 		}
 
