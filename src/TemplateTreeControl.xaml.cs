@@ -1000,8 +1000,8 @@ namespace Nordalix.TemplateManager.Addin
                 // changed.
                 Threading.WaitForPriority(DispatcherPriority.Background);
                 ParentControl.ChangeNameOnPool(sOldCategory, sNewCategory);
-                // On failure the element's category and header, the descendants' categories, the
-                // pools and the icon are rolled back to the old name.
+                // On failure the element's category and header, the descendants' categories and the
+                // pools are rolled back to the old name.
                 if (!TemplateProperties.ChangeFolderName(sNewCategory, sOldCategory))
                 {
                     // Check if function returned false that the folder could not be renamed
@@ -1010,7 +1010,6 @@ namespace Nordalix.TemplateManager.Addin
                     xmlElem.SetAttribute("header", oldname);
                     xml_list.ForEach(xSubElem => xSubElem.Attributes["category"].Value = xSubElem.Attributes["category"].Value.Replace(sNewCategory, sOldCategory));
                     ParentControl.ChangeNameOnPool(sNewCategory, sOldCategory);
-                    ParentControl.RenameIcon(sCurlevelCategory, sNewName, oldname);
                 }
             }
             else
