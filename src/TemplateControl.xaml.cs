@@ -296,7 +296,7 @@ namespace Nordalix.TemplateManager.Addin
 					"",
 					"",
 					"",
-					folder.Categorism,
+					folder.Category,
 					"",
 					true,
 					-1);
@@ -304,7 +304,7 @@ namespace Nordalix.TemplateManager.Addin
                 // The folder icon goes into the parent pool before recursing. Templates follow
                 // after all subfolders, and SortPools orders everything once at the end.
                 AddToIconPool(sCategory, tifolder);
-				AddFolderToPool_recursive(folder.Categorism);
+				AddFolderToPool_recursive(folder.Category);
 			}
          
 			AddTemplatesToPool(sCategory);
@@ -335,7 +335,7 @@ namespace Nordalix.TemplateManager.Addin
 				file.CreatedDate,
 				file.LastAccessTime,
 				file.LastAccessUser,
-				file.Categorism,
+				file.Category,
 				file.Description,
 				false,
 				file.ID);
@@ -598,7 +598,7 @@ namespace Nordalix.TemplateManager.Addin
 
 				foreach (TemplateProperties.LDCAdminFileWrapper folder in TemplateProperties.GetSubCategories(sCategory))
 				{
-					countCapacity += _AddSearchItemsToView(sSearchString, folder.Categorism);
+					countCapacity += _AddSearchItemsToView(sSearchString, folder.Category);
 				}
 			}
 
@@ -1496,16 +1496,16 @@ namespace Nordalix.TemplateManager.Addin
 			IEnumerable<TemplateProperties.LDCAdminFileWrapper> templates = TemplateProperties.GetFilesInCategory(category);
 			foreach (TemplateProperties.LDCAdminFileWrapper file in templates)
 			{
-				// Each template goes into the pool named by its own Categorism, not necessarily
+				// Each template goes into the pool named by its own Category, not necessarily
 				// into the pool passed in as category.
-				AddToIconPool(file.Categorism, _CreateExplorerItemFromWrapper(file));
+				AddToIconPool(file.Category, _CreateExplorerItemFromWrapper(file));
 			}
 
 			// create subfolders
 			IEnumerable<TemplateProperties.LDCAdminFileWrapper> subFolders = TemplateProperties.GetSubCategories(category);
 			foreach (TemplateProperties.LDCAdminFileWrapper folder in subFolders)
 			{
-				_AddIconsForFolder(folder.Categorism);
+				_AddIconsForFolder(folder.Category);
 			}
 		}
 

@@ -63,7 +63,7 @@ namespace Nordalix.TemplateManager.Addin
         }
 
         /// <summary>
-        /// A template, or a folder (ID -1, only Name and Categorism), as the screens show it.
+        /// A template, or a folder (ID -1, only Name and Category), as the screens show it.
         /// </summary>
         public class LDCAdminFileWrapper
         {
@@ -75,7 +75,7 @@ namespace Nordalix.TemplateManager.Addin
             public string CreatedDate { get; set; }
             public string LastAccessTime { get; set; }
             public string LastAccessUser { get; set; }
-            public string Categorism { get; set; }
+            public string Category { get; set; }
             public string Description { get; set; }
             public int ID { get; set; }
         }
@@ -266,7 +266,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             return GetDocCategories().Concat(GetCategories(emailTopNodeName, new List<Table>()))
                 .Where(c => IgnoreCase.Equals(GetParentCategory(c), sCategory))
-                .Select(c => new LDCAdminFileWrapper { Name = GetNameFromCategory(c), Categorism = c, ID = -1 })
+                .Select(c => new LDCAdminFileWrapper { Name = GetNameFromCategory(c), Category = c, ID = -1 })
                 .ToList();
         }
 
@@ -363,7 +363,7 @@ namespace Nordalix.TemplateManager.Addin
                 CreatedDate = file[AttrCreated] ?? string.Empty,
                 LastAccessTime = file[AttrLastUsed] ?? string.Empty,
                 LastAccessUser = file[AttrLastUsedBy] ?? string.Empty,
-                Categorism = GetCategory(file),
+                Category = GetCategory(file),
                 Description = file[AttrDescription] ?? string.Empty,
                 ID = file.Id
             };
@@ -393,7 +393,7 @@ namespace Nordalix.TemplateManager.Addin
                 return false;
             }
 
-            if (!IgnoreCase.Equals(sNewCategory, sOldCategory) && GetSubCategories(GetParentCategory(sNewCategory)).Any(c => IgnoreCase.Equals(c.Categorism, sNewCategory)))
+            if (!IgnoreCase.Equals(sNewCategory, sOldCategory) && GetSubCategories(GetParentCategory(sNewCategory)).Any(c => IgnoreCase.Equals(c.Category, sNewCategory)))
             {
                 return false;
             }
@@ -430,7 +430,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             return CopyFolderContents(sTargetCategory, sSourceCategory, GetNameFromCategory(sSourceCategory),
                 path => callback(GetParentCategory(path), path),
-                file => callback(file.Categorism, TemplateControl._CreateExplorerItemFromWrapper(file)));
+                file => callback(file.Category, TemplateControl._CreateExplorerItemFromWrapper(file)));
         }
 
         /// <summary>

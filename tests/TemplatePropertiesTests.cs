@@ -31,7 +31,7 @@ namespace Nordalix.TemplateManager.Addin.Tests
 
             var offer = TP.GetTemplateFiles(docs + "/company/Offers/2024").Single();
             Assert.Equal(new[] { "Offer", "docx", "company", docs + "/company/Offers/2024", "Anna Admin" },
-                new[] { offer.Name, offer.Extension, offer.Source, offer.Categorism, offer.CreatorName });
+                new[] { offer.Name, offer.Extension, offer.Source, offer.Category, offer.CreatorName });
             Assert.Empty(TP.GetTemplateFiles(docs + "/company/Offers"));
             Assert.Equal(offer.ID, TP.GetLDCAdminTemplate("offer", docs + "/company/offers/2024", "DOCX").ID);
             Assert.Null(TP.GetLDCAdminTemplate("Offer", docs + "/company/Offers/2024", "xlsx"));
