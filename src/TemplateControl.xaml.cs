@@ -533,8 +533,7 @@ namespace Nordalix.TemplateManager.Addin
 		{
 			if (iconpool != null)
 			{
-				string sName = iconpool._sName;
-				iconView.AddSeparator(sName, imageSource);
+				iconView.AddSeparator(iconpool._sName, imageSource);
 				return;
 			}
 
@@ -568,12 +567,12 @@ namespace Nordalix.TemplateManager.Addin
 			{
 				countCapacity += ip.Count;
 
-				List<ExplorerItem> sHits = ip.Find(sSearchString);
-				if (sHits.Count > 0)
+				List<ExplorerItem> lHits = ip.Find(sSearchString);
+				if (lHits.Count > 0)
 				{
-					AddSearchSeparator(sSearchString, sCategory, sHits.Count.ToString(), ip.Count.ToString());
+					AddSearchSeparator(sSearchString, sCategory, lHits.Count.ToString(), ip.Count.ToString());
 					
-					foreach (ExplorerItem ti in sHits)
+					foreach (ExplorerItem ti in lHits)
 					{
 						iconView.AddIcon(ti);
 					}
@@ -700,7 +699,7 @@ namespace Nordalix.TemplateManager.Addin
 				sMadeFor = sMadeFor.Split('.')[0];
 			}
 			bool bIsOpen = false;
-			bool returnFileExits = false;
+			bool bTempFileExists = false;
 			string sPathToTemporaryFile = null;
 			// Open Office documents are tracked by "name.extension" without a path. That string is
 			// also the temp file name.
@@ -710,7 +709,7 @@ namespace Nordalix.TemplateManager.Addin
 			{
 				bIsOpen = _oApplications.IsOpen(fileNameWithoutPath);
 				sPathToTemporaryFile = TemplateProperties.GetTempDirectoryPath() + fileNameWithoutPath;
-				returnFileExits = File.Exists(sPathToTemporaryFile);
+				bTempFileExists = File.Exists(sPathToTemporaryFile);
 			}
 			catch(Exception)
 			{
@@ -721,7 +720,7 @@ namespace Nordalix.TemplateManager.Addin
 			// The existing temp file is reused only when the template is already open and the file
 			// still exists. In every other case, including a failed check, the template is
 			// exported again.
-			if (!bIsOpen || !returnFileExits)
+			if (!bIsOpen || !bTempFileExists)
 			{
 				sPathToTemporaryFile = TemplateProperties.ExportTemplateFile(sFileName, sFileExtension, tIcon._sCategory);			
 			}
@@ -1142,7 +1141,7 @@ namespace Nordalix.TemplateManager.Addin
 			CancelDragIcon();
 		}
 
-        private void MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        private void MouseRightButtonDown_Icon(object sender, MouseButtonEventArgs e)
         {
             ExplorerItem ti = e.Source as ExplorerItem;
 
@@ -1248,8 +1247,7 @@ namespace Nordalix.TemplateManager.Addin
 			}
 			else
 			{
-				bool target = ti.IsFolder;
-				SetDragFeedback(target, isCopyDnd, TemplateProperties.GetNameFromCategory(ti._sCategory), e);
+				SetDragFeedback(ti.IsFolder, isCopyDnd, TemplateProperties.GetNameFromCategory(ti._sCategory), e);
 			}
 
 			e.Effects = isCopyDnd ? System.Windows.DragDropEffects.Copy : System.Windows.DragDropEffects.Move;
@@ -1429,13 +1427,13 @@ namespace Nordalix.TemplateManager.Addin
 						// under the target, and finally the pools for the old path are dropped and
 						// rebuilt from the database under the new path.
 						string newPath = TemplateProperties.MoveFolder(draggedItem._sCategory, targetCategory);
-						string oldCategory = treeView.RemoveNodeVisual(oldPath);
+						string sParentCategory = treeView.RemoveNodeVisual(oldPath);
 						treeView.AddNodeVisualRecursively(targetCategory, TemplateProperties.GetNameFromCategory(newPath));
                         
                         // RemoveNodeVisual returns the category to show next. That category is
                         // selected, and the moved folder's icon is taken out of its pool.
-                        treeView.SelectTreeNode(oldCategory);
-						GetPool(oldCategory)?.RemoveFolder(oldPath);
+                        treeView.SelectTreeNode(sParentCategory);
+						GetPool(sParentCategory)?.RemoveFolder(oldPath);
 						RemovePool(oldPath);
 						_AddIconsForFolder(newPath);
 					}
@@ -1671,7 +1669,7 @@ namespace Nordalix.TemplateManager.Addin
 					{
 						var tmpDlg = new RestoreDlg();
 						tmpDlg.Title = "Återställ mallar";
-						bool? tmpbool = tmpDlg.ShowDialog();
+						tmpDlg.ShowDialog();
 					}
 					break;
 
@@ -1716,7 +1714,7 @@ namespace Nordalix.TemplateManager.Addin
 		/// <summary>
 		/// Returnerar en string med ev förbjudet tecken om namnet anges till någon av dem, return String.empty om inget förbjudet är inskrivet
 		/// </summary>		
-		private string IsForbiddenString(string sNewNameAndExtension)
+		private string FindForbiddenString(string sNewNameAndExtension)
 		{
 			// Substring match: the first system string contained anywhere in the name is returned,
 			// in GetSystemStrings order.
@@ -1783,7 +1781,7 @@ namespace Nordalix.TemplateManager.Addin
 			{
 				sNewNameAndExtension = ti._sFileName + "." + ti._sFileExtension;
 			}
-			string tmpString = IsForbiddenString(sNewNameAndExtension);
+			string tmpString = FindForbiddenString(sNewNameAndExtension);
 			if (tmpString.Equals(string.Empty))			
 			{
 				_bChangeNameCalled = false; // Detta ska göras innan textbox focuseras, annars gör textboxens eventhanterare (LostFocus) så att metoden körs två gånger.
@@ -2258,11 +2256,11 @@ namespace Nordalix.TemplateManager.Addin
 				type.Header = name;
 
 				var icon = new System.Windows.Controls.Image();
-				var imgurl = new BitmapImage();
-				imgurl.BeginInit();
-				imgurl.UriSource = new Uri(contextMenuTypes[name], UriKind.Relative);
-				imgurl.EndInit();
-				icon.Source = imgurl;
+				var typeImage = new BitmapImage();
+				typeImage.BeginInit();
+				typeImage.UriSource = new Uri(contextMenuTypes[name], UriKind.Relative);
+				typeImage.EndInit();
+				icon.Source = typeImage;
 				icon.MaxWidth = 25;
 				type.Icon = icon;
 
