@@ -70,7 +70,7 @@ namespace Nordalix.TemplateManager.Addin
     		var label = (Label)canvas.Children[1];
             // The popup layout is fixed in XAML: Grid, then Canvas whose second child is the
             // Label, so the indices depend on that markup.
-            label.Content = Bundle.GetString("TemplateTreeControl.IllegalCharPopupText") + "\r\n^[/:*?\"<>|]$\\";
+            label.Content = Bundle.GetString("TemplateTreeControl.IllegalCharPopupText") + "\r\n" + TemplateControl._sIllegalChars + "\\";
         }
         #region external methods
 
@@ -456,11 +456,11 @@ namespace Nordalix.TemplateManager.Addin
 
         private void _OnDragEnter(object sender, DragEventArgs eDrag)
         {
-            var xmlElementElement = (sender as FrameworkElement)?.DataContext as XmlElement;
+            var targetElem = (sender as FrameworkElement)?.DataContext as XmlElement;
             // Without a header or category attribute these indexers return null and .Value would
             // throw; tree nodes created here always carry both.
-            var newCategory = xmlElementElement?.Attributes["category"].Value;
-            var folderName = xmlElementElement?.Attributes["header"].Value;
+            var newCategory = targetElem?.Attributes["category"].Value;
+            var folderName = targetElem?.Attributes["header"].Value;
             var isDropOnEmail = newCategory?.Equals(TM.TemplateProperties.emailTopNodeName, StringComparison.Ordinal) ?? false;
 
             eDrag.Handled = true;
@@ -524,7 +524,6 @@ namespace Nordalix.TemplateManager.Addin
             parentTemplateControl.ErrorFeedback = folder == null;
             if (folder != null)
             {
-                _ = ((FrameworkElement)sender).DataContext as XmlElement;
                 parentTemplateControl.ErrorFeedback = false;
                 parentTemplateControl.SetDragFeedback(false, false, null, eDrag);
             }
@@ -835,7 +834,7 @@ namespace Nordalix.TemplateManager.Addin
         /// <typeparam name="T">Söker efter detta kontrollelementets typ (Förväntat formaliteparameter)</typeparam>
         /// <param name="referenceElement">Måste vara relaterat i eller vara lika med <see cref="T"/></param>
         /// <returns></returns>
-        private T GetFrameworkElementByName<T>(FrameworkElement referenceElement) where T : FrameworkElement
+        private T GetFrameworkElementByType<T>(FrameworkElement referenceElement) where T : FrameworkElement
         {
             FrameworkElement child = null;
             // Depth-first search returning the first visual descendant whose exact type is T;
@@ -849,7 +848,7 @@ namespace Nordalix.TemplateManager.Addin
                     break;
                 else if (child != null)
                 {
-                    child = GetFrameworkElementByName<T>(child);
+                    child = GetFrameworkElementByType<T>(child);
                     if (child != null && child.GetType() == typeof(T))
                         break;
                 }
@@ -869,7 +868,7 @@ namespace Nordalix.TemplateManager.Addin
         {
 			T foundControl = default(T);
             // Get the contentpresenter
-            ContentPresenter contentPresenter = GetFrameworkElementByName<ContentPresenter>(tvItem);
+            ContentPresenter contentPresenter = GetFrameworkElementByType<ContentPresenter>(tvItem);
             // Get the data herarchical data template
             HierarchicalDataTemplate dataTemplate = FindResource(resource) as HierarchicalDataTemplate;
 
@@ -1139,21 +1138,21 @@ namespace Nordalix.TemplateManager.Addin
                 XmlElement parentElement = tvi.DataContext as XmlElement;
                 string sCategory = parentElement.Attributes["category"].Value;
 
-                string names = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("TemplateTreeControl.NewFolder");
+                string sNewFolderName = Nordalix.TemplateManager.Addin.Language.Bundle.GetString("TemplateTreeControl.NewFolder");
                 // Uniqueness is checked against the data items of this node only, i.e. its direct
                 // children.
                 var existingNames = from elem in tvi.Items.OfType<XmlElement>() select elem.Attributes["header"].Value;
-                names = TemplateProperties.GetNewUniqueName(existingNames, names);
+                sNewFolderName = TemplateProperties.GetNewUniqueName(existingNames, sNewFolderName);
 
                 // The new folder is created in edit mode (TextBox visible) so the user types its
                 // name immediately.
                 XmlNode newChild = parentElement.OwnerDocument.CreateNode(XmlNodeType.Element, "category", null);
 
                 XmlAttribute xAttHeader = parentElement.OwnerDocument.CreateAttribute("header");
-                xAttHeader.Value = names;
+                xAttHeader.Value = sNewFolderName;
 
                 XmlAttribute xAttCategory = parentElement.OwnerDocument.CreateAttribute("category");
-                xAttCategory.Value = sCategory + '/' + names;
+                xAttCategory.Value = sCategory + '/' + sNewFolderName;
 
                 XmlAttribute xAttCatVis = parentElement.OwnerDocument.CreateAttribute("TBoxVisibility");
                 xAttCatVis.Value = "Visible";
@@ -1324,11 +1323,11 @@ namespace Nordalix.TemplateManager.Addin
 
         public TreeViewItem GetParentTreeViewItem(string sCategory)
         {
-            var xmlElemx = GetTreeViewItem(sCategory)?.DataContext as XmlElement;
+            var xmlElem = GetTreeViewItem(sCategory)?.DataContext as XmlElement;
 
-            if (xmlElemx != null)
+            if (xmlElem != null)
             {
-                var pNode = xmlElemx.ParentNode;
+                var pNode = xmlElem.ParentNode;
                 if (pNode != null)
                     return GetTreeViewItem(pNode.Attributes["category"].Value);
             }
@@ -1343,14 +1342,14 @@ namespace Nordalix.TemplateManager.Addin
             {
                 // Finds the element by exact category path across the whole document and returns
                 // the parent's category so the caller can select it.
-                var parent = xmlElem.OwnerDocument.SelectSingleNode("//category[@category = " + ToXPathLiteral(sCategory) + "]");
-                if (parent != null)
+                var node = xmlElem.OwnerDocument.SelectSingleNode("//category[@category = " + ToXPathLiteral(sCategory) + "]");
+                if (node != null)
                 {
-                    var pNode = parent.ParentNode;
+                    var pNode = node.ParentNode;
 
                     if (pNode != null)
                     {
-                        pNode.RemoveChild(parent);
+                        pNode.RemoveChild(node);
                         return pNode.Attributes["category"].Value;
                     }
                 }
@@ -1391,19 +1390,19 @@ namespace Nordalix.TemplateManager.Addin
 
             var newChild = xmlOwner.CreateNode(XmlNodeType.Element, "category", null);
 
-            var headerName = xmlOwner.CreateAttribute("header");
-            headerName.Value = newFolderName;
+            var xAttHeader = xmlOwner.CreateAttribute("header");
+            xAttHeader.Value = newFolderName;
 
-            var category_attr = xmlOwner.CreateAttribute("category");
-            category_attr.Value = category + '/' + newFolderName;
+            var xAttCategory = xmlOwner.CreateAttribute("category");
+            xAttCategory.Value = category + '/' + newFolderName;
 
             var xAttCatVis = xmlOwner.CreateAttribute("TBoxVisibility");
             xAttCatVis.Value = "Collapsed";
             var xAttCatBlockVis = xmlOwner.CreateAttribute("TBlockVisibility");
             xAttCatBlockVis.Value = "Visible";
 
-            newChild.Attributes.Append(headerName);
-            newChild.Attributes.Append(category_attr);
+            newChild.Attributes.Append(xAttHeader);
+            newChild.Attributes.Append(xAttCategory);
             newChild.Attributes.Append(xAttCatVis);
             newChild.Attributes.Append(xAttCatBlockVis);
 

@@ -43,43 +43,43 @@ namespace Nordalix.TemplateManager.Addin
 		{
 			// Fade-ins run 500 ms from 0.2 to 1; fade-outs run 250 ms back to 0.2, so leaving dims
 			// twice as fast as entering brightens.
-			var dia = new DoubleAnimation();
-			dia.From = 0.2;
-			dia.To = 1;
-			dia.Duration = new Duration(TimeSpan.FromMilliseconds(500));
-			this.fadeInType.Children.Add(dia);
+			var daFadeInType = new DoubleAnimation();
+			daFadeInType.From = 0.2;
+			daFadeInType.To = 1;
+			daFadeInType.Duration = new Duration(TimeSpan.FromMilliseconds(500));
+			this.fadeInType.Children.Add(daFadeInType);
 
 			// Targets are set by name and the storyboards are begun with this control as scope, so
 			// the names must stay declared in the XAML.
-			Storyboard.SetTargetName(dia, this.typeButton.Name);
-			Storyboard.SetTargetProperty(dia, new PropertyPath(OpacityProperty));
+			Storyboard.SetTargetName(daFadeInType, this.typeButton.Name);
+			Storyboard.SetTargetProperty(daFadeInType, new PropertyPath(OpacityProperty));
 
-			var di = new DoubleAnimation();
-			di.From = 0.2;
-			di.To = 1;
-			di.Duration = new Duration(TimeSpan.FromMilliseconds(500));
-			this.fadeInTree.Children.Add(di);
+			var daFadeInTree = new DoubleAnimation();
+			daFadeInTree.From = 0.2;
+			daFadeInTree.To = 1;
+			daFadeInTree.Duration = new Duration(TimeSpan.FromMilliseconds(500));
+			this.fadeInTree.Children.Add(daFadeInTree);
 
-			Storyboard.SetTargetName(di, this.treeButton.Name);
-			Storyboard.SetTargetProperty(di, new PropertyPath(OpacityProperty));
+			Storyboard.SetTargetName(daFadeInTree, this.treeButton.Name);
+			Storyboard.SetTargetProperty(daFadeInTree, new PropertyPath(OpacityProperty));
 
-			var dao = new DoubleAnimation();
-			dao.From = 1;
-			dao.To = 0.2;
-			dao.Duration = new Duration(TimeSpan.FromMilliseconds(250));
-			this.fadeOutType.Children.Add(dao);
+			var daFadeOutType = new DoubleAnimation();
+			daFadeOutType.From = 1;
+			daFadeOutType.To = 0.2;
+			daFadeOutType.Duration = new Duration(TimeSpan.FromMilliseconds(250));
+			this.fadeOutType.Children.Add(daFadeOutType);
 
-			Storyboard.SetTargetName(dao, this.typeButton.Name);
-			Storyboard.SetTargetProperty(dao, new PropertyPath(OpacityProperty));
+			Storyboard.SetTargetName(daFadeOutType, this.typeButton.Name);
+			Storyboard.SetTargetProperty(daFadeOutType, new PropertyPath(OpacityProperty));
 
-			var dat = new DoubleAnimation();
-			dat.From = 1;
-			dat.To = 0.2;
-			dat.Duration = new Duration(TimeSpan.FromMilliseconds(250));
-			this.fadeOutTree.Children.Add(dat);
+			var daFadeOutTree = new DoubleAnimation();
+			daFadeOutTree.From = 1;
+			daFadeOutTree.To = 0.2;
+			daFadeOutTree.Duration = new Duration(TimeSpan.FromMilliseconds(250));
+			this.fadeOutTree.Children.Add(daFadeOutTree);
 
-			Storyboard.SetTargetName(dat, this.treeButton.Name);
-			Storyboard.SetTargetProperty(dat, new PropertyPath(OpacityProperty));
+			Storyboard.SetTargetName(daFadeOutTree, this.treeButton.Name);
+			Storyboard.SetTargetProperty(daFadeOutTree, new PropertyPath(OpacityProperty));
 
 			// set the buttons
 			this.treeButton.Opacity = 1;
