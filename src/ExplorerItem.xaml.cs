@@ -63,11 +63,11 @@ namespace Nordalix.TemplateManager.Addin
         #region Constructors
 
         /// <summary>
-        /// The policy and the fifth argument are part of the callers' argument list; the item does
+        /// The policy and sLastAccessUser are part of the callers' argument list; the item does
         /// not keep them. A folder passes its name without extension, id -1 and its own path as
         /// category.
         /// </summary>
-        public ExplorerItem(string sNameWithExtension, string sMadeFor, string sPolicy, string sCreatedBy, string x,
+        public ExplorerItem(string sNameWithExtension, string sMadeFor, string sPolicy, string sCreatedBy, string sLastAccessUser,
             string sCreated, string sLastApplied, string sLastAppliedBy, string sCategory, string sDescription,
             bool bIsFolder, int nID)
         {

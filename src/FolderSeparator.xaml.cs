@@ -57,15 +57,15 @@ namespace Nordalix.TemplateManager.Addin
             FolderFont.Dispose();
             // Collapsed boxes still add their measured text width; only their margins are left
             // out.
-            int allNumbers =
+            int textWidth =
                 SearchStringSize.Width + InSize.Width + FolderNameSize.Width + CountSize.Width +
                 (this.TextBox_SeachString.Visibility == Visibility.Visible ? (int)this.TextBox_SeachString.Margin.Left + (int)this.TextBox_SeachString.Margin.Right : 0) +
                 (this.TextBox_In.Visibility == Visibility.Visible ? (int)this.TextBox_In.Margin.Left + (int)this.TextBox_In.Margin.Right : 0) +
                 (this.TextBox_FolderName.Visibility == Visibility.Visible ? (int)this.TextBox_FolderName.Margin.Left + (int)this.TextBox_FolderName.Margin.Right : 0) +
                 (this.TextBox_Count.Visibility == Visibility.Visible ? (int)this.TextBox_Count.Margin.Left + (int)this.TextBox_Count.Margin.Right : 0);
-            // Example: Width 500 and allNumbers 300 give 500 - 270 + 60 = 290. The result never
+            // Example: Width 500 and textWidth 300 give 500 - 270 + 60 = 290. The result never
             // goes below 0.
-            SepLine.Width = Math.Max(this.Width - allNumbers * 0.9 + 60, 0);
+            SepLine.Width = Math.Max(this.Width - textWidth * 0.9 + 60, 0);
         }
     }
 }

@@ -204,8 +204,7 @@ namespace Nordalix.TemplateManager.Addin
 
         internal int Count()
         {
-            int iCount = GetAllItems().Count();
-            return iCount;
+            return GetAllItems().Count();
         }
         public ExplorerItem GetExplorerItem(string sFileName, string sFileExtension)
         {

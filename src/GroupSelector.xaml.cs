@@ -291,8 +291,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             if (!_bListBoxIsLoaded)
             {
-                bool bLoadedCorrectly = CheckAllInitialGroups();
-                if (bLoadedCorrectly)
+                if (CheckAllInitialGroups())
                 {
                     _bListBoxIsLoaded = true;
                     (sender as ListBox).MaxHeight = 600;

@@ -168,7 +168,7 @@ namespace Nordalix.TemplateManager.Addin
         {
             // Here a dummy folder is any folder with no template files under its file name; the
             // overload above uses ID -1 instead. TemplateProperties is queried once per folder.
-            return _mExplorerItems.FindAll((Predicate<ExplorerItem>)(
+            return _mExplorerItems.FindAll(
                 (ExplorerItem item) =>
                 {
                     if (item.IsFolder)
@@ -180,7 +180,7 @@ namespace Nordalix.TemplateManager.Addin
                         }
                     }
                     return false;
-                }));
+                });
         }
 
         // implementations of the iterator function

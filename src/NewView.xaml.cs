@@ -256,16 +256,16 @@ namespace Nordalix.TemplateManager.Addin
         /// Searches the initial settings first, then the extra ones, and returns the first setting
         /// whose name matches. An unknown name gives an empty string rather than null.
         /// </summary>
-        internal object GetSetting(string p)
+        internal object GetSetting(string sName)
         {
             foreach (SettingComboBox setting in _lsetInitial)
             {
-                if (setting.GetName() == p)
+                if (setting.GetName() == sName)
                     return setting.GetSelectionObject();
             }
             foreach (SettingComboBox setting in _lsetMore)
             {
-                if (setting.GetName() == p)
+                if (setting.GetName() == sName)
                     return setting.GetSelectionObject();
             }
             return string.Empty;

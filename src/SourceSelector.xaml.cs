@@ -23,12 +23,12 @@ namespace Nordalix.TemplateManager.Addin
 
         public void AddClasses()
         {
-            foreach (Table tabel in TemplateProperties.GetLDCAdminTables())
+            foreach (Table table in TemplateProperties.GetLDCAdminTables())
             {
                 ListBoxItem listBoxItem = new System.Windows.Controls.ListBoxItem();
 
                 Image image = new Image();
-                BitmapImage bitmap = TemplateProperties.GetByteToImage(tabel, 24, 24);
+                BitmapImage bitmap = TemplateProperties.GetByteToImage(table, 24, 24);
 
                 // With no bitmap the item shows an image with no source.
                 if (bitmap != null)
@@ -36,7 +36,7 @@ namespace Nordalix.TemplateManager.Addin
                     image.Source = bitmap;
                 }
                 listBoxItem.Content = image;
-                listBoxItem.Tag = tabel;
+                listBoxItem.Tag = table;
 
                 int iID = groupPopupContainer.Items.Add(listBoxItem);
                 ListBoxItem target = this.groupPopupContainer.Items[iID] as ListBoxItem;
@@ -46,7 +46,7 @@ namespace Nordalix.TemplateManager.Addin
 
                 if (im != null)
                 {
-                    BitmapImage btm = TemplateProperties.GetByteToImage(tabel, 24, 24);
+                    BitmapImage btm = TemplateProperties.GetByteToImage(table, 24, 24);
                     if (btm != null)
                     {
                         im.Source = btm;
@@ -77,7 +77,7 @@ namespace Nordalix.TemplateManager.Addin
                 // Tag protocol: true means the text is the placeholder and is not used as a
                 // filter; false means the user typed it.
                 SearchInListBox("");
-                TextBox_LostFocus(this.textboxFilter, (RoutedEventArgs)null);
+                TextBox_LostFocus(this.textboxFilter, null);
                 this.groupPopup.IsOpen = true;
                 this.groupPopup.StaysOpen = false;
                 this._bToggleGroups = true;
@@ -114,7 +114,7 @@ namespace Nordalix.TemplateManager.Addin
             if ("" == textBox.Text || (bool)textBox.Tag)
             {
                 textBox.FontStyle = FontStyles.Italic;
-                textBox.Foreground = (Brush)new SolidColorBrush(Colors.Gray);
+                textBox.Foreground = new SolidColorBrush(Colors.Gray);
                 textBox.Tag = true;
                 textBox.Text = "Filtrera grupper";
             }
@@ -130,7 +130,7 @@ namespace Nordalix.TemplateManager.Addin
             if ((bool)textBox.Tag)
             {
                 textBox.FontStyle = FontStyles.Normal;
-                textBox.Foreground = (Brush)new SolidColorBrush(Colors.Black);
+                textBox.Foreground = new SolidColorBrush(Colors.Black);
                 textBox.Tag = true;
                 textBox.Text = "";
                 return;

@@ -584,8 +584,7 @@ namespace Nordalix.TemplateManager.Addin
         /// </summary>
         public static ExplorerItem PasteTemplateFile(ExplorerItem item, int nID, string sCategory, string sName)
         {
-            LDCAdminFileWrapper copy = CopyTemplate(nID, sCategory, sName);
-            return TemplateControl._CreateExplorerItemFromWrapper(copy);
+            return TemplateControl._CreateExplorerItemFromWrapper(CopyTemplate(nID, sCategory, sName));
         }
 
         /// <summary>
