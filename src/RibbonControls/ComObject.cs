@@ -1,5 +1,5 @@
 using System;
-using S = System.Runtime.InteropServices.Marshal;
+using System.Runtime.InteropServices;
 
 namespace Nordalix.TemplateManager.Addin.RibbonControls
 {
@@ -68,7 +68,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             {
                 if (reference != null)
                 {
-                    S.ReleaseComObject(reference);
+                    Marshal.ReleaseComObject(reference);
                 }
 
                 // Clearing the field keeps a later setter call from releasing this object twice.

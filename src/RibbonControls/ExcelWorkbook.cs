@@ -338,13 +338,13 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 		/// </summary>
 		private static void Kill(int hwnd)
 		{
-			int nRes = 0;
+			int nProcessId = 0;
 			// The window handle is mapped to its owning process ID.
-			GetWindowThreadProcessId(hwnd, ref nRes);
+			GetWindowThreadProcessId(hwnd, ref nProcessId);
 			Process aProcess = null;
 			try
 			{
-				aProcess = Process.GetProcessById(nRes);
+				aProcess = Process.GetProcessById(nProcessId);
 				// Only a live process named EXCEL is killed, so a reused process ID for another
 				// program is left alone.
 				if ((aProcess != null) &&

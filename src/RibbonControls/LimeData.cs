@@ -66,10 +66,8 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 		/// </summary>
 		public List<LimeItem> getFields(string className)
 		{
-			List<LimeItem> optionalFields = new List<LimeItem>();
-			// Both names point to the same list; on any error the items gathered so far are still
-			// returned.
-			List<LimeItem> arrayList = optionalFields;
+			// On any error the items gathered so far are still returned.
+			List<LimeItem> fields = new List<LimeItem>();
 
 			try
 			{
@@ -81,9 +79,9 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 
 					if (ldeClass != null)
 					{
-						object ldeFields = ldeClass.Fields;
+						LDE.Fields ldeFields = ldeClass.Fields;
 
-						foreach (LDE.Field ldeField in ((LDE.Fields)ldeFields))
+						foreach (LDE.Field ldeField in ldeFields)
 						{
 							// Built-in fields, fields hidden everywhere, and multi-link fields are
 							// left out.
@@ -94,7 +92,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 									ldeField, ldeField.Name, ldeField.LocalName, null);
 								field.MaxFieldSize = ldeField.Length;
 
-								arrayList.Add(field);
+								fields.Add(field);
 
 								if (this.isAddress(ldeField))
 								{
@@ -127,7 +125,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 				Oops.Log("LimeData.GetFieldError", error);
 			}
 
-			return arrayList;
+			return fields;
 		}
 
 		/// <summary>
@@ -135,8 +133,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 		/// </summary>
 		public List<LimeItem> getRelations(string className)
 		{
-			List<LimeItem> optionalFields = new List<LimeItem>();
-			List<LimeItem> arrayList = optionalFields;
+			List<LimeItem> relations = new List<LimeItem>();
 
 			try
 			{
@@ -146,21 +143,21 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 
 					if (ldeClass != null)
 					{
-						object ldeFields = ldeClass.Fields;
+						LDE.Fields ldeFields = ldeClass.Fields;
 
-						foreach (LDE.Field ldeField in ((LDE.Fields)ldeFields))
+						foreach (LDE.Field ldeField in ldeFields)
 						{
 							// Only single-link fields are kept. The item's name is the linked
 							// class, and the relation name is the field.
 							if (!ldeField.BuiltIn && ldeField.Invisible != LDE.FieldInvisibleEnum.lkFieldInvisibleEverywhere &&
 								ldeField.Type == LDE.FieldTypeEnum.lkFieldTypeLink)
 							{
-								string className2 = ldeField.LinkedField.Class.Name;
-								string localName2 = ldeField.LocalName;
+								string linkedClassName = ldeField.LinkedField.Class.Name;
+								string localName = ldeField.LocalName;
 								string fieldName = ldeField.Name;
 
-								LimeItem field = new LimeItem(ldeField, className2, localName2, fieldName, null);
-								arrayList.Add(field);
+								LimeItem field = new LimeItem(ldeField, linkedClassName, localName, fieldName, null);
+								relations.Add(field);
 							}
 						}
 						ObjectRelease.ReleaseComObject(ldeFields);
@@ -173,7 +170,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 				Oops.Log("LimeData.GetRelationError", error);
 			}
 
-			return arrayList;
+			return relations;
 		}
 
 		/// <summary>

@@ -234,15 +234,15 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             if (oPopup == null)
                 oPopup = _oHeadCommandBarPopup;
 
-            object oCommandBarPopup = null;
+            object oControlCodePopupItem = null;
 
             // add control codepopup item
             object oControls = oPopup.GetType().InvokeMember("Controls", BindingFlags.GetProperty, null, oPopup, null);
-            oCommandBarPopup = oControls.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, oControls, new object[] { Microsoft.Office.Core.MsoControlType.msoControlButton, _missing, _missing, _missing, true });
-            oCommandBarPopup.GetType().InvokeMember("Caption", BindingFlags.SetProperty, null, oCommandBarPopup, new object[] { sCaption });
-            oCommandBarPopup.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, oCommandBarPopup, new object[] { true });
+            oControlCodePopupItem = oControls.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, oControls, new object[] { Microsoft.Office.Core.MsoControlType.msoControlButton, _missing, _missing, _missing, true });
+            oControlCodePopupItem.GetType().InvokeMember("Caption", BindingFlags.SetProperty, null, oControlCodePopupItem, new object[] { sCaption });
+            oControlCodePopupItem.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, oControlCodePopupItem, new object[] { true });
 
-            return oCommandBarPopup;
+            return oControlCodePopupItem;
         }
 
         public void CreatePopupMenu(string sSource)

@@ -124,13 +124,13 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         {
             try
             {
-                CommandBarMsg commandBarMesssage = oThreadMsg as CommandBarMsg;
+                CommandBarMsg commandBarMsg = oThreadMsg as CommandBarMsg;
 
                 if (oThreadMsg != null)
                 {
                     Thread.Sleep(50);
 
-                    AddCommandBar(commandBarMesssage.oCommandBars, commandBarMesssage.sSource, commandBarMesssage.lData, commandBarMesssage.oApp);
+                    AddCommandBar(commandBarMsg.oCommandBars, commandBarMsg.sSource, commandBarMsg.lData, commandBarMsg.oApp);
 
                     // A thread joining itself never returns. This keeps the STA thread alive until
                     // Dispose aborts it.

@@ -44,7 +44,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             _watcher.Changed += _OnPowerPointFileChanged;
             _watcher.EnableRaisingEvents = false;
 
-            // Late binding by ProgID, as for Excel, so no fixed PowerPoint version is needed at build time.
+            // Created by ProgID, so no fixed PowerPoint version is needed at build time.
             Type oPowerPoint = Type.GetTypeFromProgID("PowerPoint.Application");
             _application = Activator.CreateInstance(oPowerPoint) as Microsoft.Office.Interop.PowerPoint.Application;
 

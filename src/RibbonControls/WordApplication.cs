@@ -29,7 +29,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             _missing = Missing.Value;
             _logLocalizationText = Language.Bundle.GetString("MainControl.AddinName") + " - " + GetType().ToString();
 
-            // Late binding by ProgID, as for Excel, so no fixed Word version is needed at build time.
+            // Late binding by ProgID, so no fixed Word version is needed at build time.
             Type oWord = Type.GetTypeFromProgID("Word.Application");
             _objAppLate = Activator.CreateInstance(oWord);
             _application = _objAppLate as Microsoft.Office.Interop.Word.Application;
@@ -237,8 +237,8 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
         protected override void AddCustomProp(string sName, string sControlCode)
         {
             object objActiveDocument = _objAppLate.GetType().InvokeMember_AuditLog("ActiveDocument", BindingFlags.GetProperty, null, _objAppLate, null);
-            object objDocument = objActiveDocument.GetType().InvokeMember_AuditLog("CustomDocumentProperties", BindingFlags.GetProperty, null, objActiveDocument, null);
-            Type objVal = objDocument.GetType();
+            object objProperties = objActiveDocument.GetType().InvokeMember_AuditLog("CustomDocumentProperties", BindingFlags.GetProperty, null, objActiveDocument, null);
+            Type propertiesType = objProperties.GetType();
 
             // Arguments are name, LinkToContent false, string type, and sControlCode as the value.
             object[] args = { sName, false, MsoDocProperties.msoPropertyTypeString, sControlCode };
@@ -247,7 +247,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
             {
                 // Any failure is swallowed, so the caller cannot tell whether the property was
                 // added.
-                objVal.InvokeMember_AuditLog("Add", BindingFlags.InvokeMethod, null, objDocument, args);
+                propertiesType.InvokeMember_AuditLog("Add", BindingFlags.InvokeMethod, null, objProperties, args);
             }
             catch (Exception)
             {
@@ -257,11 +257,11 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
 
         protected override void PasteCustomProp(string sName)
         {
-            object Type = WdFieldType.wdFieldEmpty;
+            object fieldType = WdFieldType.wdFieldEmpty;
             // Builds a field code such as "DOCPROPERTY Company ". With wdFieldEmpty, Word takes
             // the field type from this text, and the field replaces the current selection.
-            object Name = "DOCPROPERTY " + sName + " ";
-            object PreserveFormatting = true;
+            object fieldCode = "DOCPROPERTY " + sName + " ";
+            object preserveFormatting = true;
 
             object objSelection = _objAppLate.GetType().InvokeMember_AuditLog("Selection", BindingFlags.GetProperty, null, _objAppLate, null);
             object objFields = objSelection.GetType().InvokeMember_AuditLog("Fields", BindingFlags.GetProperty, null, objSelection, null);
@@ -271,7 +271,7 @@ namespace Nordalix.TemplateManager.Addin.RibbonControls
                                                       BindingFlags.InvokeMethod,
                                                       null,
                                                       objFields,
-                                                      new object[] { objRange, Type, Name, PreserveFormatting });
+                                                      new object[] { objRange, fieldType, fieldCode, preserveFormatting });
         }
     }
 }
