@@ -177,8 +177,7 @@ namespace Nordalix.TemplateManager.Addin {
             var application = LimeInterop.Application;
             if (application != null) {
                 try {
-                    var resultId = application.MessageBox(body, style);
-                    return resultId;
+                    return application.MessageBox(body, style);
                 } catch (COMException ex) {
                     // The application may not be available, especially if this
                     // addin wants to show UI during initialization/termination.
@@ -190,12 +189,12 @@ namespace Nordalix.TemplateManager.Addin {
             return ShowLocally(text, caption, style);
         }
 
-        private static int ShowLocally(string body, string caption, int style) {
+        private static int ShowLocally(string text, string caption, int style) {
             // The masks drop the default-button bits, so the local box always defaults to its
             // first button. The casts work because the masked values equal the Windows Forms enum
             // values.
             var result = System.Windows.Forms.MessageBox.Show(
-                body, 
+                text, 
                 caption ?? string.Empty,
                 (System.Windows.Forms.MessageBoxButtons)(style & StyleButtonMask),
                 (System.Windows.Forms.MessageBoxIcon)(style & StyleIconMask));

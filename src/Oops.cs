@@ -73,14 +73,14 @@ namespace Nordalix.TemplateManager.Addin
         {
             Log(message, details, exception);
 
-            // except is the full exception text. It is stripped from message so a caller passing
-            // exception.ToString() as message does not see it twice; it is added once below,
-            // through details2.
-            string except = exception?.ToString() ?? "";
+            // exceptionText is the full exception text. It is stripped from message so a caller
+            // passing exception.ToString() as message does not see it twice; it is added once
+            // below, through detailsText.
+            string exceptionText = exception?.ToString() ?? "";
             string rootCause = ExtractRootCause(exception);
 
             // Remove exception from message to avoid repitition
-            message = (except == "" ? message : message.Replace(except, "")).Trim();
+            message = (exceptionText == "" ? message : message.Replace(exceptionText, "")).Trim();
 
             // Reflection wraps the real exception, so the fallback message is taken from the inner
             // one. rootCause needs no unwrapping, since it already recurses to the innermost.
@@ -105,15 +105,15 @@ namespace Nordalix.TemplateManager.Addin
             }
 
             // Falls back to the raw details text when the bundle returns null.
-            string details2 = Language.Bundle.GetString(details) ?? details ?? "";
-            details2 += "\r\n\r\n" + except;
+            string detailsText = Language.Bundle.GetString(details) ?? details ?? "";
+            detailsText += "\r\n\r\n" + exceptionText;
 
             box = box.Trim();
-            details2 = details2.Trim();
+            detailsText = detailsText.Trim();
 
-            if (!String.IsNullOrEmpty(details2))
+            if (!String.IsNullOrEmpty(detailsText))
             {
-                box += "\r\n\r\n" + details2;
+                box += "\r\n\r\n" + detailsText;
             }
 
             LimeMessageBox.Show(

@@ -41,11 +41,10 @@ namespace Nordalix.TemplateManager.Addin
 
             // The embedded icon is optional; if the resource is missing, the window keeps its
             // default icon.
-            Stream newIcon = Assembly.GetExecutingAssembly().GetManifestResourceStream("Nordalix.TemplateManager.Addin.MallC1.ico");
-            if (newIcon != null)
+            Stream iconStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Nordalix.TemplateManager.Addin.MallC1.ico");
+            if (iconStream != null)
             {
-                BitmapSource bitmap = BitmapDecoder.Create(newIcon, BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
-                this.Icon = bitmap;
+                this.Icon = BitmapDecoder.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
             }
 
             SetTexts();
@@ -115,10 +114,8 @@ namespace Nordalix.TemplateManager.Addin
         public void SetGroups()
         {
             // GROUPS
-            IEnumerable<Group> groupList = TemplateProperties.GetGroups();
-            this.GroupSelector.AddGroups(groupList);
-            List<Group> checkedGroupIDs = TemplateProperties.GetGroupsByPolicy(ti._nID);
-            GroupSelector.SetCheckedGroups(checkedGroupIDs);
+            this.GroupSelector.AddGroups(TemplateProperties.GetGroups());
+            GroupSelector.SetCheckedGroups(TemplateProperties.GetGroupsByPolicy(ti._nID));
         }
 
         private void ButtonOK_Click(object sender, RoutedEventArgs e)

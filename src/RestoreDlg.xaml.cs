@@ -188,8 +188,8 @@ namespace Nordalix.TemplateManager.Addin
                     string extension = file.Extension.Substring(1); // ext is .xml for example, we want xml
                     // The keys sFileName, sFileExtension and sCategory must be present, or the
                     // indexer throws KeyNotFoundException.
-                    Dictionary<string, string> myDict = TemplateProperties.GetFileNameFromFileNameAndExt(file.Name);
-                    TemplateProperties.SetTemplateFile(myDict["sFileName"], myDict["sFileExtension"], myDict["sCategory"]);
+                    Dictionary<string, string> nameParts = TemplateProperties.GetFileNameFromFileNameAndExt(file.Name);
+                    TemplateProperties.SetTemplateFile(nameParts["sFileName"], nameParts["sFileExtension"], nameParts["sCategory"]);
                 }
                 else
                 {

@@ -24,20 +24,20 @@ namespace Nordalix.GUI {public static class IconHelper {
 		public void ReadFromStream(Stream s) {
 
 			// The reader is not disposed, because disposing it would close the caller's stream.
-			BinaryReader doc = new BinaryReader(s);
+			BinaryReader reader = new BinaryReader(s);
 
-			this.wReserved = doc.ReadInt16();
-			this.wType = doc.ReadInt16();
-			this.wCount = doc.ReadInt16();
+			this.wReserved = reader.ReadInt16();
+			this.wType = reader.ReadInt16();
+			this.wCount = reader.ReadInt16();
 		}
 
 		public void WriteToStream(Stream s) {
 
-			BinaryWriter doc = new BinaryWriter(s);
+			BinaryWriter writer = new BinaryWriter(s);
 
-			doc.Write(this.wReserved);
-			doc.Write(this.wType);
-			doc.Write(this.wCount);
+			writer.Write(this.wReserved);
+			writer.Write(this.wType);
+			writer.Write(this.wCount);
 		}
 
 		public int GetInStreamSize() {
@@ -70,7 +70,7 @@ namespace Nordalix.GUI {public static class IconHelper {
 		/// </summary>
 		public ICONDIRENTRY(Stream s, int nIndex) {
 			long iOrigPosition = s.Position;
-			ICONDIR reference = new ICONDIR(s);
+			new ICONDIR(s);
 			s.Position += this.GetInStreamSize()*nIndex;
 			this.ReadFromStream(s);
 			s.Position = iOrigPosition;
@@ -78,32 +78,32 @@ namespace Nordalix.GUI {public static class IconHelper {
 
 		public void ReadFromStream(Stream s) {
 
-			BinaryReader doc = new BinaryReader(s);
+			BinaryReader reader = new BinaryReader(s);
 
-			this.bWidth = doc.ReadByte();
-			this.bHeight = doc.ReadByte();
-			this.bColorCount = doc.ReadByte();
-			this.bReserved = doc.ReadByte();
+			this.bWidth = reader.ReadByte();
+			this.bHeight = reader.ReadByte();
+			this.bColorCount = reader.ReadByte();
+			this.bReserved = reader.ReadByte();
 
-			this.wPlanes = doc.ReadInt16();
-			this.wBitCount = doc.ReadInt16();
-			this.dwBytesInRes = doc.ReadInt32();
-			this.dwImageOffset = doc.ReadInt32();
+			this.wPlanes = reader.ReadInt16();
+			this.wBitCount = reader.ReadInt16();
+			this.dwBytesInRes = reader.ReadInt32();
+			this.dwImageOffset = reader.ReadInt32();
 		}
 
 		public void WriteToStream(Stream s) {
 
-			BinaryWriter doc = new BinaryWriter(s);
+			BinaryWriter writer = new BinaryWriter(s);
 
-			doc.Write(this.bWidth);
-			doc.Write(this.bHeight);
-			doc.Write(this.bColorCount);
-			doc.Write(this.bReserved);
+			writer.Write(this.bWidth);
+			writer.Write(this.bHeight);
+			writer.Write(this.bColorCount);
+			writer.Write(this.bReserved);
 
-			doc.Write(this.wPlanes);
-			doc.Write(this.wBitCount);
-			doc.Write(this.dwBytesInRes);
-			doc.Write(this.dwImageOffset);
+			writer.Write(this.wPlanes);
+			writer.Write(this.wBitCount);
+			writer.Write(this.dwBytesInRes);
+			writer.Write(this.dwImageOffset);
 		}
 
 		public int GetInStreamSize() {
