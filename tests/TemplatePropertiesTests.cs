@@ -81,7 +81,7 @@ namespace Nordalix.TemplateManager.Addin.Tests
             Assert.False(TP.ChangeHasOccured());
             TP.Initialize(host.Database);
             Assert.Empty(TP.GetTemplateFiles(company));
-            var copy = TP.GetTemplateFiles(person).Single(f => f.Name == "Quote");
+            TP.GetTemplateFiles(person).Single(f => f.Name == "Quote");
             Assert.Equal("offer text", Content("Quote", "docx", person));
             Assert.True(TP.CheckIfEmptyTemplate(TP.GetTemplateFiles(person).Single(f => f.Name == "Sheet").ID));
         }
@@ -161,7 +161,7 @@ namespace Nordalix.TemplateManager.Addin.Tests
 
             Assert.Equal("Offers (2)", TP.PasteTemplateFolder(company + "/Offers", company, "Offers"));
             Assert.Equal("Offer", TP.GetTemplateFiles(company + "/Offers/2024").Single().Name);
-            var copy = TP.GetTemplateFiles(company + "/Offers (2)/2024").Single();
+            TP.GetTemplateFiles(company + "/Offers (2)/2024").Single();
             Assert.Equal("text", Content("Offer", "docx", company + "/Offers (2)/2024"));
         }
 
